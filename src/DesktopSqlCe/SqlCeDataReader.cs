@@ -66,7 +66,7 @@ namespace Dallerex.DesktopSqlCe
 			// advances one row.
 			if (!m_bRead)
 			{
-				if (m_mode == SqlCeDataReaderMode.Forward)
+				if (m_mode == SqlCeDataReaderMode.Row)
 				{
 					bRead = m_rowset.MoveFirst();
 				}
@@ -80,7 +80,7 @@ namespace Dallerex.DesktopSqlCe
 			else
 			{
 				// Move one row
-				if (m_mode == SqlCeDataReaderMode.Forward)
+				if (m_mode == SqlCeDataReaderMode.Row)
 				{
 					bRead = m_rowset.MoveNext();
 				}

@@ -102,8 +102,8 @@ namespace Dallerex.DesktopSqlCe
 					// IsFixedLength and IsLong are read from Flags, so Flags must be set before
 					// the type is built.
 					col.Type = new SqlCeColumnType((OleDbType)arr[i].wBlobType, col.IsFixedLength, col.IsLong);
-					col.Precision = (int)arr[i].bPrecision;
-					col.Scale = (int)arr[i].bScale;
+					col.Precision = (short)arr[i].bPrecision;
+					col.Scale = (short)arr[i].bScale;
 					col.Ordinal = (int)arr[i].iOrdinal;
 					// The split uses the position in the returned array, not the ordinal.
 					if (i < m_rowsetInfo.nColumns)

@@ -1,0 +1,26 @@
+# Builds the device stand-in, the library and the console; runs the tests under Xvfb.
+CONFIG ?= Debug
+STUBS := stubs/sscecon
+BIN := src/SqlCeConsole/bin/$(CONFIG)/net48
+export LD_LIBRARY_PATH := $(CURDIR)/stubs/sscecon:$(LD_LIBRARY_PATH)
+export MONO_IOMAP := all
+
+.PHONY: all build stubs test run clean
+
+all: build
+
+stubs:
+	$(MAKE) -C stubs/sscecon
+
+build: stubs
+	dotnet build src/DesktopSqlCe/DesktopSqlCe.csproj -c $(CONFIG)
+
+test: stubs
+	xvfb-run -a dotnet test tests/DesktopSqlCe.Tests/DesktopSqlCe.Tests.csproj -c $(CONFIG)
+
+run: build
+	cd $(BIN) && mono SqlCeConsole.exe
+
+clean:
+	$(MAKE) -C stubs/sscecon clean
+	rm -rf src/*/bin src/*/obj tests/*/bin tests/*/obj
