@@ -607,12 +607,11 @@ namespace Dallerex.DesktopSqlCe
 						retVal = (double)BitConverter.ToInt64(buf, (int)0) / 10000;
 						break;
 					case OleDbType.NUMERIC:
-						retVal = new Decimal(
-							BitConverter.ToInt32(buf, 6),
-							BitConverter.ToInt32(buf, 10),
-							BitConverter.ToInt32(buf, 2),
-							BitConverter.ToBoolean(buf, 1),
-							buf[0]);
+						retVal = (new SqlDecimal(buf[0], buf[1], (buf[2] == 1),
+							BitConverter.ToInt32(buf, 3),
+							BitConverter.ToInt32(buf, 7),
+							BitConverter.ToInt32(buf, 11),
+							BitConverter.ToInt32(buf, 15))).Value;
 						break;
 					case OleDbType.BYTES:
 						retVal = buf;

@@ -215,7 +215,7 @@ static void typeOf(const str &declIn, Col &c)
 // ---------------------------------------------------------------- value conversion
 static str fmtTime(int y, int mo, int d, int h, int mi, int s, int ms)
 {
-    char buf[40]; snprintf(buf, sizeof buf, "%04d-%02d-%02d %02d:%02d:%02d.%03d", y, mo, d, h, mi, s, ms); return buf;
+    char buf[64]; snprintf(buf, sizeof buf, "%04d-%02d-%02d %02d:%02d:%02d.%03d", y, mo, d, h, mi, s, ms); return buf;
 }
 static str guidText(const uint8_t *g)
 {
@@ -404,6 +404,7 @@ static std::vector<str> nameList(const std::vector<Tok> &v, size_t &i, std::vect
     if (i >= v.size() || v[i].t != "(") return names;
     size_t e = closeParen(v, i);
     for (size_t k = i + 1; k < e; k++) {
+        if (v[k].t == ",") continue;
         if (isName(v[k]) && !kw(v, k, "ASC") && !kw(v, k, "DESC") && !kw(v, k, "COLLATE")) {
             names.push_back(nameOf(v[k]));
             if (desc) desc->push_back(kw(v, k + 1, "DESC"));

@@ -31,5 +31,73 @@ namespace DesktopSqlCe.Tests
 				sock.Close();
 			}
 		}
+	
+		[Fact]
+		public void PasswordMissingFileAndBadHostFail()
+		{
+			using (Device dev = new Device())
+			{
+				SqlCeDatabase db = new SqlCeDatabase(dev.Pipe, "\\My Documents\\Secret.sdf");
+				db.Password = "pw";
+				Assert.True(db.Create(false));
+				Assert.False(db.Create(false));
+				db.Close();
+				db.Password = "wrong";
+				Assert.False(db.Open());
+				Assert.Contains("password", new SqlCeException(dev.Pipe).Message);
+				db.Password = "pw";
+				Assert.True(db.Open());
+				db.LoadSchema();
+				Assert.Equal(0, db.Tables.Count);
+
+				SqlCeDatabase missing = new SqlCeDatabase(dev.Pipe, "\\My Documents\\None.sdf");
+				Assert.False(missing.Open());
+				Assert.Throws<PipeException>(() => dev.Pipe.OpenRAPI());
+			}
+			Pipe far = new Pipe();
+			PipeException ex = Assert.Throws<PipeException>(() => far.OpenSocket("no-such-host.invalid", 5691));
+			Assert.Equal("Failed to get the host address", ex.Message);
+		}
+
+		[Fact]
+		public void SerialPortsAreListedAndOpened()
+		{
+			string[] ports = Pipe.EnumeratePorts() ?? new string[0];
+			Assert.Equal(Directory.GetFiles("/dev", "ttyS*").Length, ports.Length);
+			if (ports.Length > 0)
+			{
+				Pipe pipe = new Pipe();
+				pipe.OpenSerial("\\\\.\\" + ports[0], 19200);
+				Assert.True(pipe.IsOpen);
+				pipe.Dispose();
+			}
+			Assert.Throws<PipeException>(() => new Pipe().OpenSerial("COM99", 19200));
+		}
+
+		[Fact]
+		public void LicenceIsAlwaysRefused()
+		{
+			License lic = new License("user", "KEY-1234");
+			Assert.False(lic.IsValid);
+			Assert.Equal(0, SqlCeApi.ExpireLeft());
+		}
+
+		[Fact]
+		public void FileBrowserListsDatabasesAndFolders()
+		{
+			using (Device dev = new Device())
+			{
+				Directory.CreateDirectory(Path.Combine(dev.Root, "My Documents", "Archive"));
+				File.WriteAllBytes(Path.Combine(dev.Root, "My Documents", "notes.txt"), new byte[10]);
+				CeFileBrowser files = new CeFileBrowser(dev.Pipe, "\\my documents\\*.sdf", 0);
+				Assert.Equal(1, files.FileCount);
+				Assert.Equal("Test.sdf", files[0].m_strFileName);
+				Assert.Equal((ulong)new FileInfo(Path.Combine(dev.Root, "My Documents", "Test.sdf")).Length, files[0].m_ulFileSize);
+				Assert.True((DateTime.Now - files[0].m_dtLastWrite).TotalMinutes < 5);
+				CeFileBrowser dirs = new CeFileBrowser(dev.Pipe, "\\My Documents\\*", (uint)FileAttribute.Directory);
+				Assert.Equal(1, dirs.FileCount);
+				Assert.Equal((uint)FileAttribute.Directory, dirs[0].m_dwAttr);
+			}
+		}
 	}
 }
