@@ -1330,6 +1330,7 @@ API void *TableOpen(void *pp, const char16_t *table, const char16_t *index)
             for (size_t k = 0; k < rs->keys.size(); k++) rs->order += (k ? ", " : "") + quote(rs->keys[k].name) + (rs->keys[k].desc ? " DESC" : " ASC");
             rs->order += ", rowid";
         }
+        rs->info.nColumns = (int)rs->cols.size();
         rs->fetch();
         p->last.clear();
     } catch (Failure &f) { keep(p, f); rs->info.hr = f.hr; }
@@ -1518,15 +1519,19 @@ API BOOL IndexRename(void *pp, const char16_t *table, const char16_t *from, cons
         for (auto &c : t.cons) if (ieq(c.name, b)) failMsg("A constraint with this name already exists. [ " + b + " ]");
         for (auto &c : t.cons)
             if (c.kind == 0 && ieq(c.name, a)) { c.name = b; rebuild(h, t); return; }
-        Stmt s(h, "SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = ? AND name = ? COLLATE NOCASE AND sql IS NOT NULL");
-        s.bind(1, t.name).bind(2, a);
-        if (!s.step()) failMsg("The specified index does not exist. [ " + a + " ]");
-        std::vector<Tok> v = lex(s.text(0));
+        str sql;
+        {
+            Stmt s(h, "SELECT sql FROM sqlite_master WHERE type = 'index' AND tbl_name = ? AND name = ? COLLATE NOCASE AND sql IS NOT NULL");
+            s.bind(1, t.name).bind(2, a);
+            if (!s.step()) failMsg("The specified index does not exist. [ " + a + " ]");
+            sql = s.text(0);
+        }
+        std::vector<Tok> v = lex(sql);
         size_t k = 0; while (k < v.size() && !kw(v, k, "INDEX")) k++;
         if (kw(v, k + 1, "IF")) k += 3;
         Tx tx(h);
         exec(h, "DROP INDEX " + quote(a));
-        exec(h, join(v, 0, k + 1) + " " + quote(b) + " " + s.text(0).substr(v[k + 2].at));
+        exec(h, join(v, 0, k + 1) + " " + quote(b) + " " + sql.substr(v[k + 2].at));
         tx.commit();
     });
 }
