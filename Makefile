@@ -2,7 +2,7 @@
 CONFIG ?= Debug
 STUBS := stubs/sscecon
 BIN := src/SqlCeConsole/bin/$(CONFIG)/net48
-export LD_LIBRARY_PATH := $(CURDIR)/stubs/sscecon:$(LD_LIBRARY_PATH)
+export LD_LIBRARY_PATH := $(CURDIR)/stubs/sscecon:$(CURDIR)/stubs/comctl32:$(LD_LIBRARY_PATH)
 export MONO_IOMAP := all
 
 .PHONY: all build stubs test run clean
@@ -11,9 +11,10 @@ all: build
 
 stubs:
 	$(MAKE) -C stubs/sscecon
+	$(MAKE) -C stubs/comctl32
 
 build: stubs
-	dotnet build src/DesktopSqlCe/DesktopSqlCe.csproj -c $(CONFIG)
+	dotnet build src/SqlCeConsole/SqlCeConsole.csproj -c $(CONFIG)
 
 test: stubs
 	xvfb-run -a dotnet test tests/DesktopSqlCe.Tests/DesktopSqlCe.Tests.csproj -c $(CONFIG)
@@ -23,4 +24,5 @@ run: build
 
 clean:
 	$(MAKE) -C stubs/sscecon clean
+	$(MAKE) -C stubs/comctl32 clean
 	rm -rf src/*/bin src/*/obj tests/*/bin tests/*/obj

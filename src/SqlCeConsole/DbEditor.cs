@@ -211,12 +211,8 @@ namespace Dallerex.SqlCeConsole
 					}
 					else if (confForm.UseSerial)
 					{
-						string port = confForm.SerialPort;
-						// Unlike FileNew, the last character of the chosen port name is dropped
-						// here. An empty name makes Substring throw, which the catch below
-						// reports.
-						string serialPort = port.Substring(0, port.Length - 1);
-						m_pipe.OpenSerial(@"\\.\" + serialPort, confForm.BaudRate);
+						// As in FileNew, the chosen port name is used as it is.
+						m_pipe.OpenSerial(@"\\.\" + confForm.SerialPort, confForm.BaudRate);
 					}
 				}
 				catch (Exception ex)
