@@ -16,8 +16,13 @@ stubs:
 build: stubs
 	dotnet build src/SqlCeConsole/SqlCeConsole.csproj -c $(CONFIG)
 
-test: stubs
-	xvfb-run -a dotnet test tests/DesktopSqlCe.Tests/DesktopSqlCe.Tests.csproj -c $(CONFIG)
+# The tests run with a home of their own, for the console's registry and settings.
+test: build
+	dotnet build tests/DesktopSqlCe.Tests -c $(CONFIG)
+	dotnet build tests/SqlCeConsole.Tests -c $(CONFIG)
+	rm -rf tests/.home && mkdir -p tests/.home
+	HOME=$(CURDIR)/tests/.home DOTNET_CLI_HOME=$(HOME) xvfb-run -a dotnet test tests/DesktopSqlCe.Tests -c $(CONFIG) --no-build
+	HOME=$(CURDIR)/tests/.home DOTNET_CLI_HOME=$(HOME) xvfb-run -a dotnet test tests/SqlCeConsole.Tests -c $(CONFIG) --no-build
 
 run: build
 	cd $(BIN) && mono SqlCeConsole.exe
