@@ -1,0 +1,151 @@
+using System;
+using System.Data;
+using System.Windows.Forms;
+using Dallerex.DesktopSqlCe;
+using Dallerex.SqlCeConsole;
+using Xunit;
+
+namespace SqlCeConsole.Tests
+{
+	public class DataTests
+	{
+		const string Person = "CREATE TABLE Person (Id int IDENTITY(1,1) CONSTRAINT PK_Person PRIMARY KEY, Name nvarchar(20), Boss int REFERENCES Person(Id))";
+
+		[Fact]
+		public void TableSchemaShowsInTreeAndPropertyGrid()
+		{
+			using (Console ui = new Console())
+			{
+				ui.Open("Shop.sdf", Person, "CREATE INDEX IX_Name ON Person (Name)");
+				TreeNode table = ui.Node("Person");
+				table.Expand();
+				Console.Pump(() => table.Nodes[0].Text == "Columns");
+				Assert.Equal(new[] { "Columns", "Indexes", "Foreign Keys" }, new[] { table.Nodes[0].Text, table.Nodes[1].Text, table.Nodes[2].Text });
+				Assert.Equal(3, table.Nodes[0].Nodes.Count);
+				Assert.Equal("PK_Person", table.Nodes[1].Nodes[0].Text);
+				ui.Select(ui.Node("Person", "Columns", "Name"));
+				Assert.IsType<ColumnEditor>(ui.Field<PropertyGrid>("propGrid").SelectedObject);
+				ui.Select(table);
+				ui.Menu("mnuTreeLoadSchema_Click");
+				Assert.Equal(3, table.Nodes.Count);
+				Assert.IsType<TableEditor>(ui.Field<PropertyGrid>("propGrid").SelectedObject);
+			}
+		}
+
+		[Fact]
+		public void LoadedRowsAreEditedOnTheDevice()
+		{
+			using (Console ui = new Console())
+			{
+				ui.Open("Shop.sdf", Person, "INSERT INTO Person (Name) VALUES ('Ann')", "INSERT INTO Person (Name) VALUES ('Bob')");
+				ui.Select(ui.Node("Person"));
+				ui.Menu("mnuTreeLoadData_Click");
+				DataGrid grid = ui.Field<DataGrid>("gridTable");
+				Console.Pump(() => grid.DataSource != null);
+				DataTable dt = ui.Field<DataTable>("m_dataTable");
+				Assert.Equal(2, dt.Rows.Count);
+				Assert.Equal("Returned rows ", ui.Messages.Items[ui.Messages.Items.Count - 1].SubItems[1].Text);
+
+				dt.Rows[0]["Name"] = "Anna";
+				dt.Rows[0].EndEdit();
+				DataRow row = dt.NewRow();
+				row["Name"] = "Cy";
+				dt.Rows.Add(row);
+				Assert.Equal(3, row["Id"]);
+				dt.Rows[1].Delete();
+				Assert.Equal("Anna", ui.Scalar("SELECT Name FROM Person WHERE Id = 1"));
+				Assert.Equal("Cy", ui.Scalar("SELECT group_concat(Name) FROM Person WHERE Id > 1"));
+
+				// A table node dropped on the grid loads it too.
+				ui.Open("Other.sdf", "CREATE TABLE T (A int)", "INSERT INTO T VALUES (7)");
+				ui.Select(ui.Node("T"));
+				typeof(MainForm).GetField("m_nodeDrag", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ui.Form, ui.Node("T"));
+				ui.Call("gridTable_DragDrop", grid, null);
+				Console.Pump(() => grid.DataSource != null && ui.Field<DataTable>("m_dataTable").Rows.Count == 1);
+			}
+		}
+
+		[Fact]
+		public void QueryTabRunsStatementsAndReportsErrors()
+		{
+			using (Console ui = new Console())
+			{
+				ui.Open("Shop.sdf", "CREATE TABLE T (A int, B nvarchar(5))", "INSERT INTO T VALUES (1, 'x'), (2, 'y')");
+				TextBox sql = ui.Field<TextBox>("txtSQL");
+				DataGrid grid = ui.Field<DataGrid>("gridSQL");
+				ui.Field<TabControl>("tabGrids").SelectedIndex = 1;
+				Assert.True(ui.Field<ToolBarButton>("tbbRunSQL").Enabled);
+
+				sql.Text = "SELECT A, B FROM T ORDER BY A DESC";
+				ui.Call("toolBar_ButtonClick", null, new ToolBarButtonClickEventArgs(ui.Field<ToolBarButton>("tbbRunSQL")));
+				Console.Pump(() => grid.DataSource != null);
+				DataView view = (DataView)grid.DataSource;
+				Assert.Equal(2, view.Count);
+				Assert.Equal("y", view[0]["B"]);
+
+				sql.Text = "UPDATE T SET B = 'z'";
+				ui.Menu("mnuRunQuery_Click");
+				Assert.Null(grid.DataSource);
+				Assert.Equal("z", ui.Scalar("SELECT min(B) FROM T"));
+
+				int before = ui.Messages.Items.Count;
+				sql.Text = "SELECT * FROM Nothing";
+				ui.Menu("mnuRunQuery_Click");
+				ListViewItem err = ui.Messages.Items[before];
+				Assert.Equal("SqlCeException", err.Text);
+				Assert.IsType<SqlCeException>(err.Tag);
+			}
+		}
+
+		[Fact]
+		public void CopyGridPutsTheRowsOnTheClipboard()
+		{
+			using (Console ui = new Console())
+			{
+				ui.Open("Shop.sdf", "CREATE TABLE T (A int, B nvarchar(5))", "INSERT INTO T VALUES (1, 'x')");
+				ui.Select(ui.Node("T"));
+				ui.Menu("mnuTreeLoadData_Click");
+				Console.Pump(() => ui.Field<DataGrid>("gridTable").DataSource != null);
+				ui.Menu("mnuToolCopyGrid_Click");
+				IDataObject data = Clipboard.GetDataObject();
+				Assert.Contains("x", (string)data.GetData(DataFormats.UnicodeText));
+				object csv = data.GetData(DataFormats.CommaSeparatedValue);
+				string text = csv as string ?? new System.IO.StreamReader((System.IO.Stream)csv).ReadToEnd();
+				Assert.Contains("\"x\"", text);
+			}
+		}
+
+		[Fact]
+		public void RenamingATableLabelRenamesItOnTheDevice()
+		{
+			using (Console ui = new Console())
+			{
+				ui.Open("Shop.sdf", "CREATE TABLE T (A int)");
+				// The label typed over the node, as the tree's edit box takes it.
+				TreeNode node = ui.Node("T");
+				node.BeginEdit();
+				Console.Pump(() => node.IsEditing);
+				Console.Get<TextBox>(ui.Tree, "edit_text_box").Text = "Renamed";
+				node.EndEdit(false);
+				Console.Pump(() => node.Text == "Renamed");
+				Assert.Equal(0L, Convert.ToInt64(ui.Scalar("SELECT count(*) FROM Renamed")));
+				ui.Tree.Nodes[0].BeginEdit();
+				Assert.False(ui.Tree.Nodes[0].IsEditing);
+			}
+		}
+
+		[Fact]
+		public void DraggedNodeNameIsAppendedToTheQuery()
+		{
+			using (Console ui = new Console())
+			{
+				ui.Open("Shop.sdf", "CREATE TABLE Orders (A int)");
+				TreeNode node = ui.Node("Orders");
+				// The node that the tree's drag start keeps (the drag loop itself is X11's).
+				typeof(MainForm).GetField("m_nodeDrag", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(ui.Form, node);
+				ui.Call("txtSQL_DragDrop", ui.Field<TextBox>("txtSQL"), null);
+				Assert.Equal("SELECT * FROM Orders", ui.Field<TextBox>("txtSQL").Text);
+			}
+		}
+	}
+}
