@@ -1588,7 +1588,7 @@ namespace Dallerex.SqlCeConsole
                 {
                     // Only a dropped table has its node removed here. Drops of indexes, columns
                     // and foreign keys leave their nodes in the tree.
-                    treeDB.Nodes.Remove(nodeSelected);
+                    nodeSelected.Remove();
                 }
             }
             else if (nodeSelected.Tag is IndexEditor)

@@ -167,6 +167,11 @@ namespace SqlCeConsole.Tests
 			Assert.True(Editor.Database.IsOpen);
 		}
 
+		public void Run(string sql)
+		{
+			new SqlCeCmd(Editor.Database, sql).Execute();
+		}
+
 		public object Scalar(string sql)
 		{
 			return new SqlCeCommand(sql, new SqlCeConnection(Editor.Database)).ExecuteScalar();
