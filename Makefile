@@ -1,6 +1,5 @@
 # Builds the device stand-in, the library and the console; runs the tests under Xvfb.
 CONFIG ?= Debug
-STUBS := stubs/sscecon
 BIN := src/SqlCeConsole/bin/$(CONFIG)/net48
 export LD_LIBRARY_PATH := $(CURDIR)/stubs/sscecon:$(CURDIR)/stubs/comctl32:$(LD_LIBRARY_PATH)
 export MONO_IOMAP := all
@@ -24,8 +23,9 @@ test: build
 	HOME=$(CURDIR)/tests/.home DOTNET_CLI_HOME=$(HOME) xvfb-run -a dotnet test tests/DesktopSqlCe.Tests -c $(CONFIG) --no-build
 	HOME=$(CURDIR)/tests/.home DOTNET_CLI_HOME=$(HOME) xvfb-run -a dotnet test tests/SqlCeConsole.Tests -c $(CONFIG) --no-build
 
+# Started from its folder, so the help file is found by its bare name; xchm views it.
 run: build
-	cd $(BIN) && mono SqlCeConsole.exe
+	cd $(BIN) && MONO_HELP_VIEWER=xchm mono SqlCeConsole.exe
 
 clean:
 	$(MAKE) -C stubs/sscecon clean

@@ -93,5 +93,15 @@ namespace SqlCeConsole.Tests
 				Assert.Equal(bounds.Location, ui.Form.Location);
 			}
 		}
+	
+		[Fact]
+		public void HelpFileLiesWhereTheConsoleLooksForIt()
+		{
+			// Help.ShowHelp passes the bare name, found in the folder the console starts from.
+			string chm = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "SqlCeConsole.chm");
+			byte[] head = new byte[4];
+			using (FileStream fs = File.OpenRead(chm)) fs.Read(head, 0, 4);
+			Assert.Equal("ITSF", System.Text.Encoding.ASCII.GetString(head));
+		}
 	}
 }
