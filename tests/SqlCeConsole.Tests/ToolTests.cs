@@ -97,8 +97,11 @@ namespace SqlCeConsole.Tests
 		[Fact]
 		public void HelpFileLiesWhereTheConsoleLooksForIt()
 		{
-			// Help.ShowHelp passes the bare name, found in the folder the console starts from.
-			string chm = Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "SqlCeConsole.chm");
+			// Help.ShowHelp passes the bare name, found in the folder the console starts from:
+			// its build output, which lies as this test's does, under src/SqlCeConsole.
+			DirectoryInfo bin = new FileInfo(new Uri(typeof(ToolTests).Assembly.CodeBase).LocalPath).Directory;
+			string output = Path.Combine(bin.Parent.Parent.Name, Path.Combine(bin.Parent.Name, bin.Name));
+			string chm = Path.Combine(bin.Parent.Parent.Parent.Parent.Parent.FullName, "src", "SqlCeConsole", output, "SqlCeConsole.chm");
 			byte[] head = new byte[4];
 			using (FileStream fs = File.OpenRead(chm)) fs.Read(head, 0, 4);
 			Assert.Equal("ITSF", System.Text.Encoding.ASCII.GetString(head));
