@@ -9,14 +9,6 @@ namespace DesktopSqlCe.Tests
 {
 	public class ChangeTests
 	{
-		static SqlCeTable Load(Device dev, string name)
-		{
-			dev.Db.LoadSchema();
-			SqlCeTable t = dev.Db.Tables[name];
-			t.LoadSchema();
-			return t;
-		}
-
 		[Fact]
 		public void SchemaCommandsRoundTripThroughTheDevice()
 		{
@@ -31,7 +23,7 @@ namespace DesktopSqlCe.Tests
 				dev.Run("ALTER TABLE \"Emp\" ADD CONSTRAINT \"FK_Emp_Dept\" FOREIGN KEY (\"DeptId\") REFERENCES \"Dept\" (\"Id\") ON UPDATE NO ACTION ON DELETE CASCADE");
 				dev.Run("CREATE UNIQUE INDEX \"IX_Name\" ON \"Emp\" (\"Name\" DESC)");
 
-				SqlCeTable dept = Load(dev, "Dept");
+				SqlCeTable dept = dev.Load("Dept");
 				SqlCeColumn id = dept.Columns["Id"];
 				Assert.True(id.Identity && id.PrimaryKey && !id.IsNullable && id.IsReadOnly);
 				Assert.Equal(1, id.Seed);
@@ -40,25 +32,25 @@ namespace DesktopSqlCe.Tests
 
 				// The library's own commands recreate the table elsewhere, and drop and add its parts.
 				dev.Run(dept.NamedCreateCommand("Dept2"));
-				SqlCeTable copy = Load(dev, "Dept2");
+				SqlCeTable copy = dev.Load("Dept2");
 				Assert.Equal(dept.Columns.Count, copy.Columns.Count);
 				Assert.True(copy.Columns["Id"].Identity);
 				Assert.Equal("image", copy.Columns["Logo"].Type.SqlTypeName);
 				Assert.Equal("nchar", copy.Columns["Code"].Type.SqlTypeName);
 
-				SqlCeTable emp = Load(dev, "Emp");
+				SqlCeTable emp = dev.Load("Emp");
 				SqlCeForeignKey fk = emp.ForeignKeys["FK_Emp_Dept"];
 				SqlCeIndex ix = emp.Indexes["IX_Name"];
 				dev.Run(fk.DropCommand);
 				dev.Run(ix.DropCommand);
 				dev.Run(dept.Indexes[0].DropCommand);
-				emp = Load(dev, "Emp");
+				emp = dev.Load("Emp");
 				Assert.Equal(0, emp.ForeignKeys.Count + emp.Indexes.Count);
-				Assert.Equal(0, Load(dev, "Dept").Indexes.Count);
+				Assert.Equal(0, dev.Load("Dept").Indexes.Count);
 				dev.Run(dept.Indexes[0].CreateCommand);
 				dev.Run(ix.CreateCommand);
 				dev.Run(fk.CreateCommand);
-				emp = Load(dev, "Emp");
+				emp = dev.Load("Emp");
 				Assert.True(emp.Indexes["IX_Name"].Unique);
 				Assert.Equal("CASCADE", emp.ForeignKeys["FK_Emp_Dept"].OnDelete);
 				Assert.Equal("Eve", new SqlCeCommand("SELECT Name FROM Emp", new SqlCeConnection(dev.Db)).ExecuteScalar());
@@ -69,8 +61,8 @@ namespace DesktopSqlCe.Tests
 				Assert.Equal(0, new SqlCeCommand("SELECT count(*) FROM Emp", new SqlCeConnection(dev.Db)).ExecuteScalar());
 
 				dev.Run(emp.Columns["No"].DropCommand);
-				Assert.Equal(2, Load(dev, "Emp").Columns.Count);
-				Assert.Throws<SqlCeException>(() => dev.Run(Load(dev, "Emp").Columns["DeptId"].DropCommand));
+				Assert.Equal(2, dev.Load("Emp").Columns.Count);
+				Assert.Throws<SqlCeException>(() => dev.Run(dev.Load("Emp").Columns["DeptId"].DropCommand));
 				dev.Run(copy.DropCommand);
 				dev.Db.LoadSchema();
 				Assert.False(dev.Db.Tables.Contains("Dept2"));
@@ -104,7 +96,7 @@ namespace DesktopSqlCe.Tests
 				dev.Run("CREATE TABLE A (Id int CONSTRAINT PK_A PRIMARY KEY, X int, Y int)");
 				dev.Run("CREATE TABLE B (Id int)");
 				dev.Run("CREATE INDEX IX_X ON A (X)");
-				SqlCeTable a = Load(dev, "A");
+				SqlCeTable a = dev.Load("A");
 				a.Name = "Alpha";
 				SqlCeException ex = Assert.Throws<SqlCeException>(() => a.Name = "B");
 				Assert.Equal("Alpha", a.Name);
@@ -118,7 +110,7 @@ namespace DesktopSqlCe.Tests
 				a.Indexes["PK_A"].Name = "PK_Alpha";
 				Assert.Throws<SqlCeException>(() => a.Indexes["PK_A"].Name = "IX_Ex");
 
-				SqlCeTable alpha = Load(dev, "Alpha");
+				SqlCeTable alpha = dev.Load("Alpha");
 				Assert.True(alpha.Columns.Contains("Ex"));
 				Assert.True(alpha.Indexes.Contains("IX_Ex"));
 				Assert.True(alpha.Indexes["PK_Alpha"].Primary);
@@ -164,12 +156,12 @@ namespace DesktopSqlCe.Tests
 				Assert.Equal(TableCopyStatus.Error, Copy(dev, bad)[0]);
 				Assert.Contains("UNIQUE", new SqlCeException(dev.Pipe).Message);
 
-				SqlCeTable src = Load(dev, "Src");
+				SqlCeTable src = dev.Load("Src");
 				dev.Db.DisconnectTable(src);
 				Assert.Equal(0, new SqlCeCommand("SELECT count(*) FROM pragma_foreign_key_list('Ref')", new SqlCeConnection(dev.Db)).ExecuteScalar());
 				dev.Db.ReconnectTable(src);
-				Assert.Equal(2, Load(dev, "Src").Indexes.Count);
-				Assert.Equal("Src", Load(dev, "Ref").ForeignKeys[0].RefTable.Name);
+				Assert.Equal(2, dev.Load("Src").Indexes.Count);
+				Assert.Equal("Src", dev.Load("Ref").ForeignKeys[0].RefTable.Name);
 			}
 		}
 	}

@@ -26,6 +26,15 @@ namespace DesktopSqlCe.Tests
 			return cmd.Execute();
 		}
 
+		// The table with its schema, as a fresh load of the database's schema gives it.
+		public SqlCeTable Load(string name)
+		{
+			Db.LoadSchema();
+			SqlCeTable t = Db.Tables[name];
+			t.LoadSchema();
+			return t;
+		}
+
 		public void Dispose()
 		{
 			Db.Dispose();

@@ -6,14 +6,6 @@ namespace DesktopSqlCe.Tests
 {
 	public class SchemaTests
 	{
-		static SqlCeTable Load(Device dev, string name)
-		{
-			dev.Db.LoadSchema();
-			SqlCeTable t = dev.Db.Tables[name];
-			t.LoadSchema();
-			return t;
-		}
-
 		[Fact]
 		public void PlainSqlTablesShowColumnsIndexesAndForeignKeys()
 		{
@@ -25,7 +17,7 @@ namespace DesktopSqlCe.Tests
 				dev.Db.LoadSchema();
 				Assert.Equal(2, dev.Db.Tables.Count);
 
-				SqlCeTable cust = Load(dev, "Customer");
+				SqlCeTable cust = dev.Load("Customer");
 				Assert.Equal(3, cust.Columns.Count);
 				SqlCeColumn name = cust.Columns["name"];
 				Assert.Equal("nvarchar", name.Type.SqlTypeName);
@@ -39,7 +31,7 @@ namespace DesktopSqlCe.Tests
 				Assert.True(pk.Primary && pk.Unique);
 				Assert.Equal("PK_Customer", pk.Name);
 
-				SqlCeTable orders = Load(dev, "Orders");
+				SqlCeTable orders = dev.Load("Orders");
 				Assert.Equal(10, orders.Columns["Total"].Precision);
 				Assert.Equal(2, orders.Columns["Total"].Scale);
 				SqlCeIndex ix = orders.Indexes["IX_Placed"];
