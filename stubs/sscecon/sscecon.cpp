@@ -182,7 +182,7 @@ static int cmpCell(const Cell &a, const Cell &b)
 
 // Column description in a rowset or schema.
 struct Col {
-    str name, table, base;
+    str name, table, base, dflt;
     int type = T_WSTR; uint32_t flags = F_NULLABLE | F_WRITE; uint32_t size = 4000; int prec = 0, scale = 0;
     int ordinal = 0; bool desc = false;
 };
@@ -565,18 +565,17 @@ static std::vector<Col> tableCols(sqlite3 *h, const str &table)
 {
     std::vector<Col> out;
     str real; tableSql(h, table, &real);
-    std::map<str, std::pair<int64_t, int64_t>> ident; std::set<str> identity;
+    std::set<str> identity;
     {
-        exec(h, META);
-        Stmt m(h, "SELECT col, seed, inc, rowguid, seed IS NOT NULL FROM __ce_columns WHERE tbl = ? COLLATE NOCASE");
+        Stmt m(h, "SELECT col FROM __ce_columns WHERE tbl = ? COLLATE NOCASE AND seed IS NOT NULL");
         m.bind(1, real);
-        while (m.step()) if (m.i(4)) identity.insert(lower(m.text(0)));
+        while (m.step()) identity.insert(lower(m.text(0)));
     }
-    Stmt s(h, "SELECT name, type, \"notnull\", pk FROM pragma_table_info(?)");
+    Stmt s(h, "SELECT name, type, \"notnull\", pk, dflt_value FROM pragma_table_info(?)");
     s.bind(1, real);
     int ord = 1;
     while (s.step()) {
-        Col c; c.name = s.text(0); c.table = real; c.base = c.name; c.ordinal = ord++;
+        Col c; c.name = s.text(0); c.table = real; c.base = c.name; c.dflt = s.text(4); c.ordinal = ord++;
         typeOf(s.text(1), c);
         if (s.i(2)) c.flags &= ~F_NULLABLE;
         if (s.i(3)) c.flags |= F_KEY;
@@ -588,7 +587,6 @@ static std::vector<Col> tableCols(sqlite3 *h, const str &table)
 // The identity triggers are made anew from __ce_columns after every change of a table.
 static void syncTriggers(sqlite3 *h)
 {
-    exec(h, META);
     std::vector<str> drop;
     { Stmt s(h, "SELECT name FROM sqlite_master WHERE type = 'trigger' AND name LIKE '__ce_id%'"); while (s.step()) drop.push_back(s.text(0)); }
     for (auto &n : drop) exec(h, "DROP TRIGGER " + quote(n));
@@ -609,7 +607,6 @@ static void syncTriggers(sqlite3 *h)
 }
 static void saveMeta(sqlite3 *h, const TableDef &t)
 {
-    exec(h, META);
     for (auto &c : t.cols)
         if (c.identity || c.rowguid) {
             Stmt s(h, "INSERT INTO __ce_columns (tbl, col, seed, inc, next, rowguid) VALUES (?, ?, ?, ?, ?, ?)");
@@ -851,9 +848,9 @@ static int dbOpen(Pipe *p, Db *d, const char16_t *file, const char16_t *password
         sqlite3_create_function(h, "getdate", 0, SQLITE_UTF8, nullptr, sqlGetdate, nullptr, nullptr);
         try {
             exec(h, "PRAGMA foreign_keys = ON");
+            exec(h, META);
             if (create) {
                 exec(h, "CREATE TABLE __ce_info (key TEXT PRIMARY KEY, value)");
-                exec(h, META);
                 Stmt s(h, "INSERT INTO __ce_info VALUES ('version', 3), ('password', ?), ('encrypted', ?)");
                 s.bind(1, pw).bind(2, (int64_t)(encrypted != 0)).step();
             }
@@ -934,8 +931,6 @@ static bytes tableInfo(sqlite3 *h, const str &table)
         m.bind(1, def.name);
         while (m.step()) meta[lower(m.text(0))] = {m.i(1), m.i(2), m.i(3), m.i(4)};
     }
-    std::map<str, str> defaults;
-    { Stmt d(h, "SELECT name, dflt_value FROM pragma_table_info(?)"); d.bind(1, def.name); while (d.step()) defaults[d.text(0)] = d.text(1); }
     size_t colOff = 24, idxOff = colOff + cs.size() * 552, fkOff = idxOff + idx.size() * 534;
     bytes b(fkOff + fks.size() * 1812, 0);
     int32_t hdr[6] = {(int32_t)cs.size(), (int32_t)colOff, (int32_t)idx.size(), (int32_t)idxOff, (int32_t)fks.size(), (int32_t)fkOff};
@@ -943,7 +938,7 @@ static bytes tableInfo(sqlite3 *h, const str &table)
     for (size_t k = 0; k < cs.size(); k++) {
         size_t o = colOff + k * 552; const Col &c = cs[k];
         std::vector<int64_t> m = meta.count(lower(c.name)) ? meta[lower(c.name)] : std::vector<int64_t>{0, 0, 0, 0};
-        putText(b, o, c.name); putText(b, o + 258, defaults[c.name]);
+        putText(b, o, c.name); putText(b, o + 258, c.dflt);
         putAt<int16_t>(b, o + 516, (int16_t)c.type); putAt<uint32_t>(b, o + 520, c.flags); putAt<int32_t>(b, o + 524, (int32_t)c.size);
         putAt<int32_t>(b, o + 528, c.ordinal); putAt<int16_t>(b, o + 532, (int16_t)c.prec); putAt<int16_t>(b, o + 534, (int16_t)c.scale);
         putAt<int16_t>(b, o + 536, (int16_t)m[0]); putAt<int32_t>(b, o + 540, (int32_t)m[1]); putAt<int32_t>(b, o + 544, (int32_t)m[2]);
@@ -971,10 +966,10 @@ static std::vector<int> paramTypes(sqlite3 *h, const std::vector<Tok> &v)
     std::vector<str> tables;
     for (size_t k = 0; k + 1 < v.size(); k++)
         if ((kw(v, k, "FROM") || kw(v, k, "JOIN") || kw(v, k, "UPDATE") || kw(v, k, "INTO")) && isName(v[k + 1])) tables.push_back(nameOf(v[k + 1]));
+    std::vector<Col> known;
+    for (auto &t : tables) try { for (auto &c : tableCols(h, t)) known.push_back(c); } catch (Failure &) {}
     auto typeOfCol = [&](const str &name) {
-        for (auto &t : tables) {
-            try { for (auto &c : tableCols(h, t)) if (ieq(c.name, name)) return c.type; } catch (Failure &) {}
-        }
+        for (auto &c : known) if (ieq(c.name, name)) return c.type;
         return 0;
     };
     std::vector<int> types;
@@ -1490,8 +1485,7 @@ API BOOL TableRename(void *pp, const char16_t *from, const char16_t *to)
         str a = u8(from), b = u8(to), real; tableSql(h, a, &real);
         Tx tx(h);
         exec(h, "ALTER TABLE " + quote(real) + " RENAME TO " + quote(b));
-        exec(h, META);
-        Stmt m(h, "UPDATE __ce_columns SET tbl = ? WHERE tbl = ?"); m.bind(1, b).bind(2, real).step();
+            Stmt m(h, "UPDATE __ce_columns SET tbl = ? WHERE tbl = ?"); m.bind(1, b).bind(2, real).step();
         syncTriggers(h);
         tx.commit();
     });
@@ -1503,8 +1497,7 @@ API BOOL ColumnRename(void *pp, const char16_t *table, const char16_t *from, con
         str real, a = u8(from), b = u8(to); tableSql(h, u8(table), &real);
         Tx tx(h);
         exec(h, "ALTER TABLE " + quote(real) + " RENAME COLUMN " + quote(a) + " TO " + quote(b));
-        exec(h, META);
-        Stmt m(h, "UPDATE __ce_columns SET col = ? WHERE tbl = ? AND col = ? COLLATE NOCASE"); m.bind(1, b).bind(2, real).bind(3, a).step();
+            Stmt m(h, "UPDATE __ce_columns SET col = ? WHERE tbl = ? AND col = ? COLLATE NOCASE"); m.bind(1, b).bind(2, real).bind(3, a).step();
         syncTriggers(h);
         tx.commit();
     });
