@@ -30,7 +30,7 @@ namespace Dallerex.DesktopSqlCe
                         m_arrFileInfo[idx].m_dwAttr = recFile.dwAttr;
                         // FromFileTime gives local time, not UTC.
                         m_arrFileInfo[idx].m_dtLastWrite = System.DateTime.FromFileTime(recFile.ftLastWrite);
-                        m_arrFileInfo[idx].m_ulFileSize = recFile.dwFileSizeHi + recFile.dwFileSizeLo;
+                        m_arrFileInfo[idx].m_ulFileSize = ((ulong) recFile.dwFileSizeHi << 32) + recFile.dwFileSizeLo;
                     }			
 				}
 			}

@@ -162,6 +162,9 @@ namespace Dallerex.DesktopSqlCe
                 case OleDbType.I8:
                     return System.Data.SqlDbType.BigInt;
                     
+                case OleDbType.NUMERIC:
+                    return System.Data.SqlDbType.Decimal;
+                    
                 case OleDbType.R4:
                     return System.Data.SqlDbType.Real;
                     
@@ -213,7 +216,7 @@ namespace Dallerex.DesktopSqlCe
                     break;
                     
                 case System.Data.SqlDbType.Decimal:
-                    m_type = OleDbType.DECIMAL;
+                    m_type = OleDbType.NUMERIC;
                     break;
                     
                 case System.Data.SqlDbType.Float:

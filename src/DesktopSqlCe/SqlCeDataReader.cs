@@ -227,7 +227,7 @@ namespace Dallerex.DesktopSqlCe
 
 		public int GetValues(object[] values)
 		{
-			int nColCount = m_rowset.Columns.Count;
+			int nColCount = FieldCount;
 			int i;
 				
 			// Fills at most values.Length entries and returns how many were written.

@@ -143,7 +143,9 @@ namespace Dallerex.DesktopSqlCe
         }
         
 	    public SqlCeException(string strMessage) : base(strMessage)
-		{}
+		{
+			m_strMessage = strMessage;
+		}
 		
 		public static SqlCeException FromDevice(Pipe pipe)
 		{

@@ -588,7 +588,7 @@ static std::vector<Col> tableCols(sqlite3 *h, const str &table)
 static void syncTriggers(sqlite3 *h)
 {
     std::vector<str> drop;
-    { Stmt s(h, "SELECT name FROM sqlite_master WHERE type = 'trigger' AND name LIKE '__ce_id%'"); while (s.step()) drop.push_back(s.text(0)); }
+    { Stmt s(h, "SELECT name FROM sqlite_master WHERE type = 'trigger' AND name GLOB '__ce_id*'"); while (s.step()) drop.push_back(s.text(0)); }
     for (auto &n : drop) exec(h, "DROP TRIGGER " + quote(n));
     exec(h, "DELETE FROM __ce_columns WHERE tbl NOT IN (SELECT name FROM sqlite_master WHERE type = 'table')");
     std::vector<std::pair<str, str>> ids;
@@ -630,7 +630,7 @@ static void rebuild(sqlite3 *h, const TableDef &t, const str &dropColumn = "")
         std::vector<str> keep, extra;
         for (auto &c : t.cols) keep.push_back(c.name);
         {
-            Stmt s(h, "SELECT sql FROM sqlite_master WHERE tbl_name = ? AND sql IS NOT NULL AND type IN ('index', 'trigger') AND name NOT LIKE '__ce_id%'");
+            Stmt s(h, "SELECT sql FROM sqlite_master WHERE tbl_name = ? AND sql IS NOT NULL AND type IN ('index', 'trigger') AND name NOT GLOB '__ce_id*'");
             s.bind(1, t.name);
             while (s.step()) extra.push_back(s.text(0));
         }
@@ -882,7 +882,7 @@ static void dbClose(Db *d)
 static bytes tableList(sqlite3 *h)
 {
     std::vector<str> names;
-    Stmt s(h, "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%' AND name NOT LIKE '__ce%' ORDER BY name");
+    Stmt s(h, "SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%' AND name NOT GLOB '__ce*' ORDER BY name");
     while (s.step()) names.push_back(s.text(0));
     bytes b(8 + names.size() * 264, 0);
     putAt<int32_t>(b, 0, (int32_t)names.size());
@@ -985,10 +985,13 @@ static std::vector<int> paramTypes(sqlite3 *h, const std::vector<Tok> &v)
     for (size_t k = 0; k < v.size(); k++) {
         if (v[k].k != 5) continue;
         int t = 0;
+        size_t o = k;  // in "a IN (?, ?)", back to the list's parenthesis
+        while (o > 0 && (v[o - 1].k == 5 || v[o - 1].t == ",")) o--;
         if (k > valuesAt) {
             if (insertPos < (int)insertCols.size()) t = typeOfCol(insertCols[insertPos]);
             insertPos++;
-        } else if (k >= 2 && v[k - 1].k == 4 && isName(v[k - 2])) t = typeOfCol(nameOf(v[k - 2]));
+        } else if (o >= 3 && v[o - 1].t == "(" && kw(v, o - 2, "IN") && isName(v[o - 3])) t = typeOfCol(nameOf(v[o - 3]));
+        else if (k >= 2 && (v[k - 1].k == 4 || kw(v, k - 1, "LIKE")) && isName(v[k - 2])) t = typeOfCol(nameOf(v[k - 2]));
         else if (k + 2 < v.size() && v[k + 1].k == 4 && isName(v[k + 2])) t = typeOfCol(nameOf(v[k + 2]));
         types.push_back(t);
     }
@@ -1027,10 +1030,10 @@ static void runSql(Rowset *rs, const str &sql, const std::vector<Param> &params)
         Stmt s(h, sql.substr(from, to - from));
         for (size_t k = 0; k < types.size(); k++, pnext++)
             if (pnext < params.size()) paramCell(params[pnext], types[k]).bind(s.st, (int)k + 1);
-        int n = sqlite3_column_count(s.st);
+        int n = sqlite3_column_count(s.st), before = sqlite3_total_changes(h);
         std::vector<Row> rows;
         while (s.step()) { Row r; r.book = (int64_t)rows.size() + 1; for (int c = 0; c < n; c++) r.v.push_back(Cell::of(s.st, c)); rows.push_back(r); }
-        if (n == 0) { rs->info.nColumns = 0; rs->info.nRows = sqlite3_changes(h); rs->cols.clear(); continue; }
+        if (n == 0) { rs->info.nColumns = 0; rs->info.nRows = sqlite3_total_changes(h) != before ? sqlite3_changes(h) : 0; rs->cols.clear(); continue; }
         rs->cols.assign(1, bookmark());
         for (int c = 0; c < n; c++) {
             Col col; col.name = sqlite3_column_name(s.st, c); col.ordinal = c + 1;
@@ -1355,10 +1358,11 @@ static BOOL writeRow(Pipe *p, Rowset *r, bool insert)
             if (!row) failMsg("There is no current row.", E_FAIL);
             if (r->buffer.empty()) return 1;
             for (auto &b : r->buffer) { sql += (vals.empty() ? "" : ", ") + quote(r->cols[b.first].name) + " = ?"; vals.push_back(&b.second); }
-            sql = "UPDATE " + quote(r->table) + " SET " + sql + " WHERE rowid = " + std::to_string(row->book);
+            sql = "UPDATE " + quote(r->table) + " SET " + sql + " WHERE rowid = ?";
         }
         Stmt s(h, sql);
         for (size_t k = 0; k < vals.size(); k++) vals[k]->bind(s.st, (int)k + 1);
+        if (!insert) s.bind((int)vals.size() + 1, r->row()->book);
         s.step();
         int64_t book = insert ? sqlite3_last_insert_rowid(h) : r->row()->book;
         r->buffer.clear();

@@ -97,6 +97,10 @@ namespace DesktopSqlCe.Tests
 				CeFileBrowser dirs = new CeFileBrowser(dev.Pipe, "\\My Documents\\*", (uint)FileAttribute.Directory);
 				Assert.Equal(1, dirs.FileCount);
 				Assert.Equal((uint)FileAttribute.Directory, dirs[0].m_dwAttr);
+
+				using (FileStream big = File.Create(Path.Combine(dev.Root, "My Documents", "Big.sdf")))
+					big.SetLength(5L << 30);
+				Assert.Equal(5UL << 30, new CeFileBrowser(dev.Pipe, "\\My Documents\\Big.*", 0)[0].m_ulFileSize);
 			}
 		}
 	}

@@ -7,6 +7,20 @@ namespace DesktopSqlCe.Tests
 	public class SchemaTests
 	{
 		[Fact]
+		public void NamesWithCeAsThirdAndFourthLettersStay()
+		{
+			using (Device dev = new Device())
+			{
+				dev.Run("CREATE TABLE Receipts (No int NOT NULL, Race_Id int)");
+				dev.Run("CREATE INDEX Race_Idx ON Receipts (Race_Id)");
+				dev.Run("ALTER TABLE Receipts ADD CONSTRAINT PK_Receipts PRIMARY KEY (No)");
+				SqlCeTable receipts = dev.Load("Receipts");
+				Assert.Equal(1, dev.Db.Tables.Count);
+				Assert.Equal(2, receipts.Indexes.Count);
+			}
+		}
+
+		[Fact]
 		public void PlainSqlTablesShowColumnsIndexesAndForeignKeys()
 		{
 			using (Device dev = new Device())

@@ -103,6 +103,68 @@ namespace DesktopSqlCe.Tests
 		}
 
 		[Fact]
+		public void DecimalParameterAndNumericResultSchema()
+		{
+			using (Device dev = new Device())
+			{
+				dev.Run("CREATE TABLE Price (Amount numeric(10,2))");
+				SqlCeConnection conn = new SqlCeConnection(dev.Db);
+				SqlCeCommand ins = new SqlCeCommand("INSERT INTO Price (Amount) VALUES (?)", conn);
+				ins.Parameters.Add(new SqlCeParameter("amount", SqlDbType.Decimal, 19));
+				ins.Parameters["amount"].Value = 12.34m;
+				Assert.Equal(1, ins.ExecuteNonQuery());
+				SqlCeDataReader rd = new SqlCeCommand("SELECT Amount FROM Price", conn).ExecuteReader();
+				Assert.Equal(SqlDbType.Decimal, (SqlDbType)rd.GetSchemaTable().Rows[0]["ProviderType"]);
+				Assert.True(rd.Read());
+				Assert.Equal(12.34m, rd.GetDecimal(0));
+			}
+		}
+
+		[Fact]
+		public void ReaderGetValuesFillsTheDataColumnsOnly()
+		{
+			using (Device dev = new Device())
+			{
+				dev.Run("CREATE TABLE P (A int, B nvarchar(5))");
+				dev.Run("INSERT INTO P VALUES (1, 'x')");
+				SqlCeDataReader rd = new SqlCeCommand("SELECT A, B FROM P", new SqlCeConnection(dev.Db)).ExecuteReader();
+				Assert.True(rd.Read());
+				object[] values = new object[4];
+				Assert.Equal(2, rd.GetValues(values));
+				Assert.Equal(new object[] { 1, "x", null, null }, values);
+			}
+		}
+
+		[Fact]
+		public void LikeAndInParametersTakeTheirColumnsType()
+		{
+			using (Device dev = new Device())
+			{
+				dev.Run("CREATE TABLE N (Name nvarchar(20))");
+				dev.Run("INSERT INTO N VALUES ('Ann'), ('Bob'), ('Cy')");
+				SqlCeConnection conn = new SqlCeConnection(dev.Db);
+				SqlCeCommand like = new SqlCeCommand("SELECT count(*) FROM N WHERE Name LIKE ?", conn);
+				like.Parameters.Add(new SqlCeParameter("p", SqlDbType.NVarChar, 20) { Value = "%" });
+				Assert.Equal(3, like.ExecuteScalar());
+				SqlCeCommand inList = new SqlCeCommand("SELECT count(*) FROM N WHERE Name IN (?, ?)", conn);
+				inList.Parameters.Add(new SqlCeParameter("a", SqlDbType.NVarChar, 20) { Value = "Ann" });
+				inList.Parameters.Add(new SqlCeParameter("b", SqlDbType.NVarChar, 20) { Value = "Cy" });
+				Assert.Equal(2, inList.ExecuteScalar());
+			}
+		}
+
+		[Fact]
+		public void StatementThatChangesNoRowReportsNone()
+		{
+			using (Device dev = new Device())
+			{
+				dev.Run("CREATE TABLE R (A int)");
+				Assert.Equal(3, dev.Run("INSERT INTO R VALUES (1), (2), (3)"));
+				Assert.Equal(0, dev.Run("CREATE INDEX IX_A ON R (A)"));
+			}
+		}
+
+		[Fact]
 		public void FailingStatementRaisesDeviceErrors()
 		{
 			using (Device dev = new Device())

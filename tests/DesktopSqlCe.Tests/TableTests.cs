@@ -90,7 +90,7 @@ namespace DesktopSqlCe.Tests
 				SqlCeDataReader rd = cmd.ExecuteReader();
 				rd.Seek(DbSeekOptions.FirstEqual, new object[] { 3, "b" });
 				Assert.Equal(4, rd.GetInt32(2));
-				Assert.Throws<SqlCeException>(() => rd.Seek(DbSeekOptions.FirstEqual, new object[] { 7 }));
+				Assert.Equal("Record not found.", Assert.Throws<SqlCeException>(() => rd.Seek(DbSeekOptions.FirstEqual, new object[] { 7 })).Message);
 			}
 		}
 
