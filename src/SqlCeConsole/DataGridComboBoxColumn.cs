@@ -106,6 +106,18 @@ namespace Dallerex.SqlCeConsole
 			return false;
 		}
 
+		/// <summary>
+		/// On Windows the grid adds its new row when ColumnStartedEditing is called; Mono's grid
+		/// does not, so a value written to the new row adds that row to the list and ends its edit.
+		/// </summary>
+		protected override void SetColumnValueAtRow(CurrencyManager source, int rowNum, object value)
+		{
+			bool bNewRow = rowNum == source.Count;
+			if (bNewRow) source.AddNew();
+			base.SetColumnValueAtRow(source, rowNum, value);
+			if (bNewRow) source.EndCurrentEdit();
+		}
+
 		protected override void ConcedeFocus()
 		{
 			m_comboBox.Hide();

@@ -70,6 +70,8 @@ namespace Dallerex.SqlCeConsole
             for (int i = 0; i < m_dataTable.Rows.Count; i++)
             {
                 DataRow row = m_dataTable.Rows[i];
+                if (row.RowState == DataRowState.Deleted)
+                    continue;
                 for (int j = 0; j < m_dataTable.Columns.Count; j++)
                 {
                     if (j > 0)
@@ -120,6 +122,8 @@ namespace Dallerex.SqlCeConsole
             for (int i = 0; i < m_dataTable.Rows.Count; i++)
             {
                 DataRow row = m_dataTable.Rows[i];
+                if (row.RowState == DataRowState.Deleted)
+                    continue;
                 for (int j = 0; j < m_dataTable.Columns.Count; j++)
                 {
                     if (j > 0)

@@ -102,16 +102,21 @@ namespace SqlCeConsole.Tests
 		{
 			using (Console ui = new Console())
 			{
-				ui.Open("Shop.sdf", "CREATE TABLE T (A int, B nvarchar(5))", "INSERT INTO T VALUES (1, 'x')");
+				ui.Open("Shop.sdf", "CREATE TABLE T (A int, B nvarchar(5))", "INSERT INTO T VALUES (1, 'x'), (2, 'y')");
 				ui.Select(ui.Node("T"));
 				ui.Menu("mnuTreeLoadData_Click");
 				Console.Pump(() => ui.Field<DataGrid>("gridTable").DataSource != null);
+				// A row deleted in the grid stays in its table as deleted and is left out.
+				ui.Field<DataTable>("m_dataTable").Rows[1].Delete();
 				ui.Menu("mnuToolCopyGrid_Click");
 				IDataObject data = Clipboard.GetDataObject();
-				Assert.Contains("x", (string)data.GetData(DataFormats.UnicodeText));
+				string plain = (string)data.GetData(DataFormats.UnicodeText);
+				Assert.Contains("\"x\"", plain);
+				Assert.DoesNotContain("\"y\"", plain);
 				object csv = data.GetData(DataFormats.CommaSeparatedValue);
 				string text = csv as string ?? new System.IO.StreamReader((System.IO.Stream)csv).ReadToEnd();
 				Assert.Contains("\"x\"", text);
+				Assert.DoesNotContain("\"y\"", text);
 			}
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Reflection;
 using System.Windows.Forms;
 using Dallerex.DesktopSqlCe;
 using Dallerex.SqlCeConsole;
@@ -101,7 +102,15 @@ namespace SqlCeConsole.Tests
 				{
 					Console.Get<TextBox>(f, "txtName").Text = "PK_Dept";
 					Console.Get<CheckBox>(f, "chkPrimary").Checked = true;
-					Console.Get<DataTable>(f, "tableCol").Rows.Add("Id", "ASC");
+					// The empty grid's new row, as a click and Tab have the grid edit and end its Column cell.
+					DataGrid grid = Console.Get<DataGrid>(f, "gridCol");
+					DataGridComboBoxColumn column = (DataGridComboBoxColumn)grid.TableStyles[0].GridColumnStyles[0];
+					CurrencyManager rows = (CurrencyManager)grid.BindingContext[grid.DataSource, grid.DataMember];
+					typeof(DataGridComboBoxColumn).GetMethod("Edit", BindingFlags.Instance | BindingFlags.NonPublic, null,
+						new[] { typeof(CurrencyManager), typeof(int), typeof(System.Drawing.Rectangle), typeof(bool), typeof(string), typeof(bool) }, null)
+						.Invoke(column, new object[] { rows, 0, grid.GetCellBounds(0, 0), false, null, true });
+					column.ComboBox.SelectedItem = "Id";
+					grid.EndEdit(column, 0, false);
 					Console.Ok(f);
 				});
 				ui.Menu("mnuTreeCreateIndex_Click");
