@@ -354,11 +354,11 @@ namespace Dallerex.SqlCeConsole
             this.panRight = new System.Windows.Forms.Panel();
             this.tabGrids = new System.Windows.Forms.TabControl();
             this.tabTable = new System.Windows.Forms.TabPage();
-            this.gridTable = new System.Windows.Forms.DataGrid();
+            this.gridTable = new ConsoleDataGrid();
             this.mnuGridTable = new System.Windows.Forms.ContextMenu();
             this.mnuGridTableViewContents = new System.Windows.Forms.MenuItem();
             this.tabSQL = new System.Windows.Forms.TabPage();
-            this.gridSQL = new System.Windows.Forms.DataGrid();
+            this.gridSQL = new ConsoleDataGrid();
             this.splitSQL = new System.Windows.Forms.Splitter();
             this.txtSQL = new System.Windows.Forms.TextBox();
             this.imlTabGrids = new System.Windows.Forms.ImageList(this.components);

@@ -66,6 +66,28 @@ namespace SqlCeConsole.Tests
 		}
 
 		[Fact]
+		public void GridWithoutDataTakesAndLosesTheFocus()
+		{
+			using (Console ui = new Console())
+			{
+				ui.Open("Shop.sdf", Person);
+				ui.Select(ui.Node("Person"));
+				ui.Menu("mnuTreeLoadData_Click");
+				DataGrid grid = ui.Field<DataGrid>("gridTable");
+				Console.Pump(() => grid.DataSource != null);
+				ui.Form.ActiveControl = grid;
+				System.Drawing.Rectangle cell = grid.GetCellBounds(0, 1);
+				// Opening a database clears the grid, which keeps the focus; the tree then takes
+				// it, and the cleared grid takes it back, by a click where its cell was.
+				ui.Open("Other.sdf", "CREATE TABLE T (A int)");
+				ui.Form.ActiveControl = ui.Tree;
+				ui.Form.ActiveControl = grid;
+				typeof(Control).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + 5, cell.Y + 5, 0) });
+				ui.Form.ActiveControl = ui.Tree;
+			}
+		}
+
+		[Fact]
 		public void QueryTabRunsStatementsAndReportsErrors()
 		{
 			using (Console ui = new Console())
