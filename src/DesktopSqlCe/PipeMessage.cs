@@ -74,8 +74,9 @@ namespace Dallerex.DesktopSqlCe
 			// character, so 8 gives 4 characters.
 			int nLen = ReadInt32();
 
-			// A zero or negative length yields "" and consumes only the 4-byte prefix.
-			if (nLen > 0)
+			// A zero or negative length, or one past the end of the message, yields "" and consumes
+			// only the 4-byte prefix.
+			if (nLen > 0 && nLen <= m_data.Length - m_iIndex)
 			{
 				string str = System.Text.Encoding.Unicode.GetString(m_data, m_iIndex, nLen);
 				m_iIndex = SqlCeConvert.AddOffset(m_iIndex, nLen);

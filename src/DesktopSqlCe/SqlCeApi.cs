@@ -52,7 +52,7 @@ namespace Dallerex.DesktopSqlCe
       internal static extern void SqlCmdDestroy(IntPtr pPipe, int iIndex);
 
       /// <summary>
-      /// Execute calls this single-handle form once it has read the row count.
+      /// The single-handle form. SqlCeCmd closes its result rowsets through the pipe form below.
       /// </summary>
       [DllImport ("sscecon.dll", CharSet=CharSet.Unicode)]
       internal static extern bool RowsetClose(IntPtr pRowset);

@@ -210,7 +210,10 @@ namespace Dallerex.DesktopSqlCe
 			if (info.hr < 0)
 			{
 				HResult error = new HResult((uint)info.hr);
-				throw new SqlCeException(m_db.Pipe, "Error executing command: " + error.ToString());
+				// The exception reads the device's errors before the rowset is closed.
+				SqlCeException exc = new SqlCeException(m_db.Pipe, "Error executing command: " + error.ToString());
+				SqlCeApi.RowsetClose(pipe.PipePtr, ptrRowset);
+				throw exc;
 			}
 
 			// save some stuff
@@ -224,10 +227,13 @@ namespace Dallerex.DesktopSqlCe
 				m_iIndex = rs.InternalIndex;
 			}
 			else
+			{
+				SqlCeApi.RowsetClose(pipe.PipePtr, ptrRowset);
 				rs = null;
+			}
 
-			// Null when the result has no columns, so callers must check before use. Otherwise the
-			// rowset handle belongs to the returned SqlCeRowset.
+			// Null when the result has no columns, so callers must check before use; that rowset
+			// handle is closed here. Otherwise the rowset handle belongs to the returned SqlCeRowset.
 			return rs;
 		}
 
@@ -268,7 +274,9 @@ namespace Dallerex.DesktopSqlCe
 			// check hresult
 			if (SqlCeApi.RowsetGetResult(ptrRowset) < 0)
 				{
-					throw new SqlCeException(m_db.Pipe);
+					SqlCeException exc = new SqlCeException(m_db.Pipe);
+					SqlCeApi.RowsetClose(pipe.PipePtr, ptrRowset);
+					throw exc;
 				}
 
 			// get row count from command result
@@ -276,7 +284,7 @@ namespace Dallerex.DesktopSqlCe
 			m_nRows = SqlCeApi.GetRowCount(ptrRowset);
 
 			// close the command
-			SqlCeApi.RowsetClose(ptrRowset);
+			SqlCeApi.RowsetClose(pipe.PipePtr, ptrRowset);
 			
 			return m_nRows;
 		}

@@ -22,7 +22,7 @@ namespace Dallerex.DesktopSqlCe
         //  Constructor
         public SqlCeColumn(byte[] data, int iIndex)
         {
-            // Record layout relative to iIndex: name in bytes 0–127, default in 258–385, type
+            // Record layout relative to iIndex: name in bytes 0–127, default in 258–515, type
             // (Int16) at 516, flags 520, size 524, ordinal 528, precision 532, scale 534, identity
             // 536, seed 540, increment 544, row-guid 548. The record must hold at least iIndex +
             // 552 bytes or the reads throw.
@@ -33,11 +33,12 @@ namespace Dallerex.DesktopSqlCe
             char[]    trimChars = {' ', '\0'};
             string    str;
 
-            // 128 bytes of UTF-16 is 64 characters. Spaces and NULs are trimmed from both ends, so
-            // padding never reaches Name or Default.
+            // 128 bytes of UTF-16 is 64 characters, the name's limit; the default takes its whole
+            // 258-byte field. Spaces and NULs are trimmed from both ends, so padding never reaches
+            // Name or Default.
             str = System.Text.Encoding.Unicode.GetString(data, i, 128);
             m_strName = str.Trim(trimChars);
-            str = System.Text.Encoding.Unicode.GetString(data, i + 258, 128);
+            str = System.Text.Encoding.Unicode.GetString(data, i + 258, 258);
             m_strDefault = str.Trim(trimChars);
             iType = BitConverter.ToInt16(data, 516 + i);
             m_dwFlags = BitConverter.ToUInt32(data, 520 + i);

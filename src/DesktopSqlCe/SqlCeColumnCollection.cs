@@ -52,6 +52,8 @@ namespace Dallerex.DesktopSqlCe
             {
                 string    strName = value.Name.ToLower();
 
+                // The replaced column's name no longer maps to this position.
+                m_mapIndex.Remove(((SqlCeColumn) m_arrColumn[iIndex]).Name.ToLower());
                 m_mapIndex[strName] = iIndex;
                 m_arrColumn[iIndex] = value;
             }
@@ -74,7 +76,8 @@ namespace Dallerex.DesktopSqlCe
                 string strName = strColName.ToLower();
                 int nIndex = (int) m_mapIndex[strName];
 
-                m_arrColumn[nIndex] = value;
+                // Replaced by position, so the map follows the new column's name.
+                this[nIndex] = value;
             }
         }
 

@@ -238,7 +238,7 @@ namespace Dallerex.DesktopSqlCe
                     
                 case System.Data.SqlDbType.NChar:
                     m_type = OleDbType.WSTR;
-                    m_bFixed = false;
+                    m_bFixed = true;
                     m_nArgs = 1;
                     break;
                     
@@ -329,6 +329,9 @@ namespace Dallerex.DesktopSqlCe
                     
                 case OleDbType.UI1:
                     return System.Data.DbType.Byte;
+                    
+                case OleDbType.NUMERIC:
+                    return System.Data.DbType.Decimal;
                     
                 case OleDbType.WSTR:
                     // The long flag is not consulted here, so ntext reports String or
@@ -488,9 +491,11 @@ namespace Dallerex.DesktopSqlCe
             set
             {
                 // Lower-casing makes "NVarChar" and "nvarchar" equal. A null value throws
-                // NullReferenceException here.
+                // NullReferenceException here. Same baseline as the SqlDbType setter.
                 string strType = value.ToLower();
 
+                m_bLong = false;
+                m_bFixed = true;
                 m_nArgs = 0;
             
                 switch (strType)
@@ -574,7 +579,7 @@ namespace Dallerex.DesktopSqlCe
                     break;
 
                 default:
-        			// Unknown names throw after m_nArgs has been reset to 0, with m_type
+        			// Unknown names throw after the flags have been reset, with m_type
         			// unchanged.
         			throw new ArgumentOutOfRangeException(
                         "Invalid SQL type name: " + value);

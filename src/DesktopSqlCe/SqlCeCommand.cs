@@ -132,11 +132,16 @@ namespace Dallerex.DesktopSqlCe
             object			value = null;
 
             // A rowset with a bookmark holds it in column 0, so the first data column is then at
-            // 1.
-            if (rs.MoveFirst())
-                value = rs.HasBookmark ? rs.GetObject(1) : rs.GetObject(0);
-
-            rs.Close();
+            // 1. The rowset is closed even when the read throws.
+            try
+            {
+                if (rs.MoveFirst())
+                    value = rs.HasBookmark ? rs.GetObject(1) : rs.GetObject(0);
+            }
+            finally
+            {
+                rs.Close();
+            }
             return value;
         }
 

@@ -97,9 +97,9 @@ namespace Dallerex.DesktopSqlCe
 		
 		private void ParseConnectionString()
 		{
-			// The whole string is lowercased before extraction, so file name, temp path and
-			// password all reach the database in lowercase. A missing tag leaves the earlier value
-			// in place.
+			// The whole string is lowercased before extraction, so file name and temp path reach
+			// the database in lowercase; the password keeps its case. A missing tag leaves the
+			// earlier value in place, but for the IP.
 			string strConn = m_strConnection.ToLower();
 			string strExtract = "";
 			
@@ -111,7 +111,7 @@ namespace Dallerex.DesktopSqlCe
 			if (strExtract.Length > 0)
 				m_db.TempPath = strExtract;
 
-			strExtract = Extract("ssce:database password", strConn);
+			strExtract = Extract("ssce:database password", m_strConnection);
 			if (strExtract.Length > 0)
 				m_db.Password = strExtract;
 
@@ -119,8 +119,8 @@ namespace Dallerex.DesktopSqlCe
 			if (strExtract.Length > 0)
 				m_db.Encrypted = (strExtract == "true");
 				
-			// Any IP switches Open to the socket path. Nothing here sets RAPI back on for a later
-			// string without the tag.
+			// Any IP switches Open to the socket path; a string without one goes back to RAPI.
+			m_bUseRapi = true;
 			strExtract = Extract("dssce:ip", strConn);
 			if (strExtract.Length > 0)
 			{
@@ -144,9 +144,9 @@ namespace Dallerex.DesktopSqlCe
 		}
 		
 		/// <summary>
-		/// Returns the trimmed text from the first "=" after the first match of strTag up to the
-		/// next ";" or the end. It is empty if the tag or "=" is missing. Example: "data
-		/// source=\a.sdf; x=1" gives "\a.sdf".
+		/// Returns the trimmed text from the first "=" after the first match of strTag, in any
+		/// case, up to the next ";" or the end. It is empty if the tag or "=" is missing. Example:
+		/// "data source=\a.sdf; x=1" gives "\a.sdf".
 		/// </summary>
 		private string Extract(string strTag, string strConn)
 		{
@@ -154,7 +154,7 @@ namespace Dallerex.DesktopSqlCe
 			int nTagPos = 0;
 
 			// Search for tag
-			nTagPos = strConn.IndexOf(strTag);
+			nTagPos = strConn.ToLower().IndexOf(strTag);
 			if (nTagPos != -1)
 			{
 				// Search for next = from tag
@@ -219,7 +219,8 @@ namespace Dallerex.DesktopSqlCe
 
 		public void Open()
 		{
-			if (!m_pipe.IsOpen)
+			bool bOpenPipe = !m_pipe.IsOpen;
+			if (bOpenPipe)
 			{
 				if (m_bUseRapi == true)
 				{
@@ -233,8 +234,19 @@ namespace Dallerex.DesktopSqlCe
 				}
 			}
 			// The database is opened over the pipe, so the pipe must be open first. A pipe that is
-			// already open is reused.
-			m_db.Open();
+			// already open is reused; one opened here is closed again when the database fails to
+			// open, and the device's errors are thrown.
+			try
+			{
+				if (!m_db.Open())
+					throw new SqlCeException(m_pipe);
+			}
+			catch
+			{
+				if (bOpenPipe)
+					m_pipe.Close();
+				throw;
+			}
 			m_state = ConnectionState.Open;
 		}
 

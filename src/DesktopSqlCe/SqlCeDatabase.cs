@@ -42,18 +42,17 @@ namespace Dallerex.DesktopSqlCe
 		// IDispose Pattern
 		protected virtual void Dispose(bool bDisposing)
 		{
-			// Close and SqlCeDbDelete run only on the explicit Dispose path. A finalizer call just
-			// sets the flag.
+			// Close runs only on the explicit Dispose path, since it goes through the pipe. The
+			// native handle is deleted on both paths.
 			if (!m_bIsDisposed)
 			{
 				if (bDisposing)
 				{
 					// Force a close
 					Close();
-					
-					SqlCeApi.SqlCeDbDelete(m_pDb);
-					m_pDb = IntPtr.Zero;
 				}
+				SqlCeApi.SqlCeDbDelete(m_pDb);
+				m_pDb = IntPtr.Zero;
 			}
 			m_bIsDisposed = true;
 		}

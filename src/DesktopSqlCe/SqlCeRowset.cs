@@ -15,7 +15,7 @@ namespace Dallerex.DesktopSqlCe
 
 		protected SqlCeDatabase m_db = null;
 		protected IntPtr m_pRowset = IntPtr.Zero;
-		protected bool m_bIsDisposed = true;
+		protected bool m_bIsDisposed = false;
 		protected SqlCeColumnCollection m_arrCol = new SqlCeColumnCollection();
 		protected SqlCeColumnCollection m_arrIdx = new SqlCeColumnCollection();
 
@@ -152,8 +152,11 @@ namespace Dallerex.DesktopSqlCe
 		/// <returns></returns>
 		public bool Close()
 		{
-			// With no handle this returns false without contacting the device.
-			return IsOpen && SqlCeApi.RowsetClose(m_db.Pipe.PipePtr, m_pRowset);
+			// With no handle this returns false without contacting the device. The handle is
+			// cleared, so IsOpen turns false and the rowset is not closed a second time.
+			bool bClosed = IsOpen && SqlCeApi.RowsetClose(m_db.Pipe.PipePtr, m_pRowset);
+			m_pRowset = IntPtr.Zero;
+			return bClosed;
 		}
 
 		/// <summary>
@@ -566,7 +569,8 @@ namespace Dallerex.DesktopSqlCe
 			}
 			else
 			{
-				SqlCeColumn col = (SqlCeColumn)m_arrCol[iColumn];
+				// Device column numbers run one ahead of m_arrCol when there is no bookmark column.
+				SqlCeColumn col = (SqlCeColumn)m_arrCol[HasBookmark ? iColumn : iColumn - 1];
 				OleDbType wType = (OleDbType)col.Type.OleDbType;
 				int iLen = SqlCeApi.GetColumnLenI(m_pRowset, iColumn);
 				byte[] buf = GetBytes(iColumn);
@@ -817,7 +821,7 @@ namespace Dallerex.DesktopSqlCe
 					return BitConverter.ToInt16(arrBytes, 0);
 
 				case OleDbType.UI2:
-					return BitConverter.ToInt16(arrBytes, 0);
+					return BitConverter.ToUInt16(arrBytes, 0);
 
 				case OleDbType.UI1:
 					return arrBytes[0];
@@ -1202,7 +1206,9 @@ namespace Dallerex.DesktopSqlCe
 						(int)BitConverter.ToInt16(arrBytes, 4)); // day
 
 				case OleDbType.DBTIME:
-					return new SqlDateTime(0,0,0,
+					// SqlDateTime starts in 1753, so a time-only value gets 1 January 1900 as its
+					// date part.
+					return new SqlDateTime(1900,1,1,
 						(int)BitConverter.ToInt16(arrBytes, 0), // hour
 						(int)BitConverter.ToInt16(arrBytes, 2), // minute
 						(int)BitConverter.ToInt16(arrBytes, 4)); // second
@@ -1544,7 +1550,7 @@ namespace Dallerex.DesktopSqlCe
 					case OleDbType.BOOL:
 						dt.Columns.Add(strFld, typeof(System.Boolean));
 						break;
-					case OleDbType.DATE:
+					case OleDbType.DBDATE:
 						dt.Columns.Add(strFld, typeof(System.DateTime));
 						break;
 					case OleDbType.DBTIME:
@@ -1648,6 +1654,8 @@ namespace Dallerex.DesktopSqlCe
 								case OleDbType.BOOL:
 									row[i] = GetBoolean(j);
 									break;
+								case OleDbType.DBDATE:
+								case OleDbType.DBTIME:
 								case OleDbType.DBTIMESTAMP:
 									row[i] = GetDateTime(j);
 									break;
@@ -1699,21 +1707,27 @@ namespace Dallerex.DesktopSqlCe
 		{
 			IntPtr hRowset = SqlCeApi.GetSchemaRowset(m_db.Pipe.PipePtr, m_pRowset);
 			SqlCeRowset r = new SqlCeRowset(m_db, hRowset);
-			// A negative HResult from the schema rowset is treated as failure, and the error is
-			// raised from the pipe.
-			if (r.HResult >= 0)
+			try
 			{
-				// Creates a desktop data table
-				DataTable dt = r.BuildDataTable("");
+				// A negative HResult from the schema rowset is treated as failure, and the error is
+				// raised from the pipe.
+				if (r.HResult >= 0)
+				{
+					// Creates a desktop data table
+					DataTable dt = r.BuildDataTable("");
 
-				// Loads structure into the desktop data table
-				r.LoadDataTable(dt);
-				// The schema rowset is closed here because it is only used to fill dt.
-				r.Close();
+					// Loads structure into the desktop data table
+					r.LoadDataTable(dt);
 
-				return dt;
+					return dt;
+				}
+				throw new SqlCeException(m_db.Pipe);
 			}
-			throw new SqlCeException(m_db.Pipe);
+			finally
+			{
+				// The schema rowset is only used to fill dt, so it is closed on every path.
+				r.Close();
+			}
 		}
 
 		/// <summary>

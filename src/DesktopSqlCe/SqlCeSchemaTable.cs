@@ -63,8 +63,9 @@ namespace Dallerex.DesktopSqlCe
                 if(columnsRowset.IsNull(4)==false) // Skipping bookmark
                 {
                     DataRow row = m_dataTable.NewRow();
-                    string strBase = columnsRowset.GetString(13); // base_table
-                    string strBaseName = columnsRowset.GetString(12); // base_column
+                    // A computed column has neither a base table nor a base column.
+                    string strBase = columnsRowset.IsNull(13)?null:columnsRowset.GetString(13); // base_table
+                    string strBaseName = columnsRowset.IsNull(12)?null:columnsRowset.GetString(12); // base_column
                     uint nFlags = columnsRowset.GetUInt32(11);
                     OleDbType eOleType = (OleDbType)columnsRowset.GetUInt16(6);
                     // Each flag is a single bit of the flags word read from position 11; a column
@@ -106,8 +107,10 @@ namespace Dallerex.DesktopSqlCe
             {
                 string strTableName = row[8] as string;
                 string strColumnName = row[7] as string;
-                // Assumes every base table name reported by the rowset is present in the
-                // database's table collection.
+                // A computed column has no base table, or one that is not in the database; its
+                // row keeps the values read from the flags.
+                if(strTableName==null || !db.Tables.Contains(strTableName))
+                    continue;
                 SqlCeTable table = db.Tables[strTableName];
                 if(table.Columns.Count==0)
                     table.LoadSchema();

@@ -48,7 +48,10 @@ namespace Dallerex.DesktopSqlCe
             SqlCeRowset ret = new SqlCeRowset(m_db, ptr);
             if (ret.HResult < 0)
             {
-                throw new SqlCeException(m_db.Pipe);
+                // The device's errors are read before the failed rowset is closed.
+                SqlCeException exc = new SqlCeException(m_db.Pipe);
+                ret.Close();
+                throw exc;
             }
             return ret;
         }

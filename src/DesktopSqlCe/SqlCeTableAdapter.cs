@@ -39,90 +39,103 @@ namespace Dallerex.DesktopSqlCe
         /// <returns>Number of rows</returns>
         public int Fill(DataTable dataTable)
         {
-            // A rowset is opened on every call; it is closed only on the normal path.
+            // A rowset is opened on every call and closed on every path.
             SqlCeRowset rowset = m_table.Open();
             int i = 0;
             int nColumns = rowset.Columns.Count;
             int nRows = 0;
             int nRowCount = 0;
 
-            // The table schema is needed later for AddWithKey and for writing rows back.
-            if(m_table.Columns.Count==0){
-                m_table.LoadSchema();
-            }
-            nRowCount = rowset.RowCount;
-            dataTable.Rows.Clear();
-            dataTable.MinimumCapacity = rowset.RowCount;
-
-            for(i=0; i<nColumns; i++)
+            try
             {
-                string strColumnName;
-                SqlCeColumn col = rowset.Columns[i];
-                OleDbType oleType = col.Type.OleDbType;
-                // Rowset column 0 is the bookmark, mapped to a column named "*", which Update
-                // later reads as the row position.
-                if(i==0) // Bookmark is not limited in type thanks to variants.
-                    strColumnName = "*";
-                else
-                    strColumnName = col.Name;
-                if(dataTable.Columns.Contains(strColumnName)==false){
-                    switch(m_missingAction)
-                    {
-                        case MissingSchemaAction.Ignore: break;
-                        case MissingSchemaAction.Error: throw new InvalidOperationException("Missing column: "+strColumnName);
-                        case MissingSchemaAction.Add:
-                        case MissingSchemaAction.AddWithKey:
-                            dataTable.Columns.Add(NewColumn(strColumnName, oleType));
-                            break;
+                // The table schema is needed later for AddWithKey and for writing rows back.
+                if(m_table.Columns.Count==0){
+                    m_table.LoadSchema();
+                }
+                nRowCount = rowset.RowCount;
+                dataTable.Rows.Clear();
+                dataTable.MinimumCapacity = rowset.RowCount;
+
+                for(i=0; i<nColumns; i++)
+                {
+                    string strColumnName;
+                    SqlCeColumn col = rowset.Columns[i];
+                    OleDbType oleType = col.Type.OleDbType;
+                    // Rowset column 0 is the bookmark, mapped to a column named "*", which Update
+                    // later reads as the row position.
+                    if(i==0) // Bookmark is not limited in type thanks to variants.
+                        strColumnName = "*";
+                    else
+                        strColumnName = col.Name;
+                    if(dataTable.Columns.Contains(strColumnName)==false){
+                        switch(m_missingAction)
+                        {
+                            case MissingSchemaAction.Ignore: break;
+                            case MissingSchemaAction.Error: throw new InvalidOperationException("Missing column: "+strColumnName);
+                            case MissingSchemaAction.Add:
+                            case MissingSchemaAction.AddWithKey:
+                                dataTable.Columns.Add(NewColumn(strColumnName, oleType));
+                                break;
+                        }
                     }
                 }
-            }
-            dataTable.BeginLoadData();
-            // Rows are fetched in one call before iterating.
-            rowset.GetAllRows();
-            object[] row = new object[nColumns];
-            while(rowset.GetNextRow())
-            {
-                nRows++;
-                RowsetToDataRow(rowset, row);
-                // LoadDataRow with true leaves loaded rows unchanged, so they are not reported as
-                // pending changes.
-                dataTable.LoadDataRow(row, true);
+                dataTable.BeginLoadData();
+                // Rows are fetched in one call before iterating.
+                rowset.GetAllRows();
+                object[] values = new object[nColumns];
+                object[] row = new object[dataTable.Columns.Count];
+                while(rowset.GetNextRow())
+                {
+                    nRows++;
+                    RowsetToDataRow(rowset, values);
+                    // Values go to the table's columns by name, so a rowset column that the table
+                    // lacks (MissingSchemaAction.Ignore) is left out.
+                    for(i=0; i<nColumns; i++){
+                        int iCol = dataTable.Columns.IndexOf(i==0 ? "*" : rowset.Columns[i].Name);
+                        if(iCol>=0) row[iCol] = values[i];
+                    }
+                    // LoadDataRow with true leaves loaded rows unchanged, so they are not reported as
+                    // pending changes.
+                    dataTable.LoadDataRow(row, true);
+                    if(RowLoaded!=null){
+                        // Reports progress as rows loaded so far out of the rowset's row count.
+                        RowLoaded(this, new SqlCeRowLoadedEventArgs(nRows, nRowCount));
+                    }
+                }
+                dataTable.EndLoadData();
+                // Keys and auto-increment are applied after loading so existing values are not checked
+                // against them while loading.
+                if(m_missingAction==MissingSchemaAction.AddWithKey)
+                {
+                    ArrayList keys = new ArrayList();
+                    foreach(DataColumn dc in dataTable.Columns){
+                        if(dc.ColumnName=="*") continue;
+                        SqlCeColumn col = m_table.Columns[dc.ColumnName];
+                        if(col.PrimaryKey)
+                            keys.Add(dc);
+                        if(col.Identity)
+                        {
+                            dc.AutoIncrement = true;
+                            dc.AutoIncrementSeed = col.Seed;
+                            dc.AutoIncrementStep = col.Increment;
+
+                        }
+                    }
+                    if(keys.Count>0){
+                        DataColumn[] cols = new DataColumn[keys.Count];
+                        keys.CopyTo(cols);
+                        dataTable.PrimaryKey = cols;
+                    }
+                }
                 if(RowLoaded!=null){
-                    // Reports progress as rows loaded so far out of the rowset's row count.
-                    RowLoaded(this, new SqlCeRowLoadedEventArgs(nRows, nRowCount));
+                    // A final event with 0 of 0 signals that loading has finished.
+                    RowLoaded(this, new SqlCeRowLoadedEventArgs(0, 0));
                 }
             }
-            dataTable.EndLoadData();
-            // Keys and auto-increment are applied after loading so existing values are not checked
-            // against them while loading.
-            if(m_missingAction==MissingSchemaAction.AddWithKey)
+            finally
             {
-                ArrayList keys = new ArrayList();
-                foreach(DataColumn dc in dataTable.Columns){
-                    if(dc.ColumnName=="*") continue;
-                    SqlCeColumn col = m_table.Columns[dc.ColumnName];
-                    if(col.PrimaryKey)
-                        keys.Add(dc);
-                    if(col.Identity)
-                    {
-                        dc.AutoIncrement = true;
-                        dc.AutoIncrementSeed = col.Seed;
-                        dc.AutoIncrementStep = col.Increment;
-
-                    }
-                }
-                if(keys.Count>0){
-                    DataColumn[] cols = new DataColumn[keys.Count];
-                    keys.CopyTo(cols);
-                    dataTable.PrimaryKey = cols;
-                }
+                rowset.Close();
             }
-            if(RowLoaded!=null){
-                // A final event with 0 of 0 signals that loading has finished.
-                RowLoaded(this, new SqlCeRowLoadedEventArgs(0, 0));
-            }
-            rowset.Close();
 
             return nRows;
         }
@@ -145,48 +158,56 @@ namespace Dallerex.DesktopSqlCe
         public int Update(DataRow row, DataRowAction action)
         {
             SqlCeRowset rowset = m_table.Open();
-            switch(action)
+            try
             {
-                default:
-                    break;
-                case DataRowAction.Add:
-                    rowset.PrepareRow();
-                    DataRowToRowset(row, action, rowset);
-                    if(rowset.Insert()){
-                        // After insert, values generated on the device are read back into the row.
-                        rowset.GetRowData();
-                        RowsetToDataRow(rowset, row);
-                    }else{
-                        // On failure the row's changes are rejected before the exception is
-                        // thrown.
-                        row.RejectChanges();
-                        throw new SqlCeException(m_db.Pipe);
-                    }
-                    break;
-                case DataRowAction.Change:
-                    rowset.MoveToBookmark(Convert.ToUInt32(row[0]));
-                    rowset.PrepareRow();
-                    DataRowToRowset(row, action, rowset);
-                    if(rowset.Update()){
-                        rowset.GetRowData();
-                        RowsetToDataRow(rowset, row);
-                        row.AcceptChanges();
-                    }else{
-                        row.RejectChanges();
-                        throw new SqlCeException(m_db.Pipe);
-                    }
-                    break;
-                case DataRowAction.Delete:
-                    rowset.MoveToBookmark(Convert.ToUInt32(row[0]));
-                    if(rowset.Delete()){
-                        row.AcceptChanges();
-                    }else{
-                        row.RejectChanges();
-                        throw new SqlCeException(m_db.Pipe);
-                    }
-                    break;
+                switch(action)
+                {
+                    default:
+                        break;
+                    case DataRowAction.Add:
+                        rowset.PrepareRow();
+                        DataRowToRowset(row, action, rowset);
+                        if(rowset.Insert()){
+                            // After insert, values generated on the device are read back into the row.
+                            rowset.GetRowData();
+                            RowsetToDataRow(rowset, row);
+                        }else{
+                            // On failure the row's changes are rejected before the exception is
+                            // thrown.
+                            row.RejectChanges();
+                            throw new SqlCeException(m_db.Pipe);
+                        }
+                        break;
+                    case DataRowAction.Change:
+                        rowset.MoveToBookmark(Convert.ToUInt32(row[0]));
+                        rowset.PrepareRow();
+                        DataRowToRowset(row, action, rowset);
+                        if(rowset.Update()){
+                            rowset.GetRowData();
+                            RowsetToDataRow(rowset, row);
+                            row.AcceptChanges();
+                        }else{
+                            row.RejectChanges();
+                            throw new SqlCeException(m_db.Pipe);
+                        }
+                        break;
+                    case DataRowAction.Delete:
+                        // A row already deleted holds its bookmark in the original version only.
+                        rowset.MoveToBookmark(Convert.ToUInt32(row[0, row.RowState==DataRowState.Deleted ? DataRowVersion.Original : DataRowVersion.Default]));
+                        if(rowset.Delete()){
+                            row.AcceptChanges();
+                        }else{
+                            row.RejectChanges();
+                            throw new SqlCeException(m_db.Pipe);
+                        }
+                        break;
+                }
             }
-            rowset.Close();
+            finally
+            {
+                // The rowset is closed on every path, a failed device change included.
+                rowset.Close();
+            }
             return 0;
         }
         public DataTable FillSchema(DataTable dataTable)
@@ -237,7 +258,8 @@ namespace Dallerex.DesktopSqlCe
         }
         /// <summary>
         /// Writes rowset values into a data row by position; null values are skipped, leaving the
-        /// row's previous value.
+        /// row's previous value. A read-only column, such as an identity made by FillSchema, takes
+        /// the device's value too.
         /// </summary>
         void RowsetToDataRow(SqlCeRowset rowset, DataRow row)
         {
@@ -247,6 +269,9 @@ namespace Dallerex.DesktopSqlCe
             {
                 OleDbType type = rowset.Columns[i].Type.OleDbType;
                 if(rowset.IsNull(i)) continue;
+                DataColumn dc = row.Table.Columns[i];
+                bool bReadOnly = dc.ReadOnly;
+                dc.ReadOnly = false;
                 switch(type)
                 {
                     case OleDbType.WSTR:
@@ -270,6 +295,8 @@ namespace Dallerex.DesktopSqlCe
                     case OleDbType.BOOL:
                         row[i] = rowset.GetBoolean(i);
                         break;
+                    case OleDbType.DBDATE:
+                    case OleDbType.DBTIME:
                     case OleDbType.DBTIMESTAMP:
                         row[i] = rowset.GetDateTime(i);
                         break;
@@ -294,6 +321,7 @@ namespace Dallerex.DesktopSqlCe
                         row[i] = rowset.GetDecimal(i);
                         break;
                 }
+                dc.ReadOnly = bReadOnly;
             }
         }
         /// <summary>
@@ -334,6 +362,8 @@ namespace Dallerex.DesktopSqlCe
                     case OleDbType.BOOL:
                         row[i] = rowset.GetBoolean(i);
                         break;
+                    case OleDbType.DBDATE:
+                    case OleDbType.DBTIME:
                     case OleDbType.DBTIMESTAMP:
                         row[i] = rowset.GetDateTime(i);
                         break;
@@ -388,7 +418,7 @@ namespace Dallerex.DesktopSqlCe
                 case OleDbType.BOOL:
                     ret = new DataColumn(strColName, typeof(bool));
                     break;
-                case OleDbType.DATE:
+                case OleDbType.DBDATE:
                     ret = new DataColumn(strColName, typeof(DateTime));
                     break;
                 case OleDbType.DBTIME:

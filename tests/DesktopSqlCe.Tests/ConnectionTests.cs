@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.IO;
 using Dallerex.DesktopSqlCe;
 using Xunit;
@@ -52,6 +53,21 @@ namespace DesktopSqlCe.Tests
 
 				SqlCeDatabase missing = new SqlCeDatabase(dev.Pipe, "\\My Documents\\None.sdf");
 				Assert.False(missing.Open());
+
+				// The connection string's password keeps its case; a failed open throws and
+				// leaves the connection's own pipe closed.
+				db.Close();
+				db.Password = "Pw";
+				Assert.True(db.Create(true));
+				db.Close();
+				SqlCeConnection conn = new SqlCeConnection("Data Source=\\My Documents\\Secret.sdf; SSCE:Database Password=Pw");
+				conn.Open();
+				Assert.True(conn.SqlCeDatabase.IsOpen);
+				conn.Close();
+				SqlCeConnection none = new SqlCeConnection("Data Source=\\My Documents\\None.sdf");
+				Assert.Contains("cannot be found", Assert.Throws<SqlCeException>(() => none.Open()).Message);
+				Assert.False(none.Pipe.IsOpen);
+				Assert.Equal(ConnectionState.Closed, none.State);
 				Assert.Throws<PipeException>(() => dev.Pipe.OpenRAPI());
 			}
 			Pipe far = new Pipe();

@@ -53,6 +53,33 @@ namespace DesktopSqlCe.Tests
 			Assert.Equal(System.Data.SqlDbType.VarBinary, t.SqlDbType);
 			Assert.Equal(typeof(decimal), new SqlCeColumnType("money").Type);
 			Assert.Throws<ArgumentOutOfRangeException>(() => new SqlCeColumnType("varchar"));
+
+			// A type set again on the same instance reads back as the new type.
+			t.SqlDbType = System.Data.SqlDbType.NChar;
+			Assert.Equal("nchar", t.SqlTypeName);
+			t.SqlDbType = System.Data.SqlDbType.Decimal;
+			Assert.Equal(System.Data.DbType.Decimal, t.DbType);
+			Assert.Equal(System.Data.DbType.Decimal, new SqlCeColumnType("numeric").DbType);
+			t.SqlTypeName = "ntext";
+			t.SqlTypeName = "nvarchar";
+			Assert.Equal(System.Data.SqlDbType.NVarChar, t.SqlDbType);
+			t.SqlTypeName = "varbinary";
+			t.SqlTypeName = "binary";
+			Assert.Equal("binary", t.SqlTypeName);
+		}
+
+		[Fact]
+		public void ColumnCollectionFollowsReplacedNames()
+		{
+			SqlCeColumnCollection cols = new SqlCeColumnCollection();
+			cols.Add(new SqlCeColumn("A"));
+			cols.Add(new SqlCeColumn("B"));
+			cols[0] = new SqlCeColumn("C");
+			Assert.False(cols.Contains("A"));
+			Assert.Equal("C", cols["c"].Name);
+			cols["B"] = new SqlCeColumn("D");
+			Assert.False(cols.Contains("B"));
+			Assert.Same(cols[1], cols["D"]);
 		}
 
 		[Fact]

@@ -53,6 +53,31 @@ namespace DesktopSqlCe.Tests
 				DataRow bad = dt.NewRow();
 				dt.Rows.Add(bad);
 				Assert.Throws<SqlCeException>(() => ad.Update(bad, DataRowAction.Add));
+
+				// A row already deleted from its table is deleted on the device too.
+				DataRow anna = dt.Rows[0];
+				anna.Delete();
+				ad.Update(anna, DataRowAction.Delete);
+				Assert.Equal(1, ad.Fill(dt));
+				Assert.Equal("Cy", dt.Rows[0]["Name"]);
+
+				// A table shaped by FillSchema takes the device's identity into its read-only column.
+				SqlCeTableAdapter typed = new SqlCeTableAdapter(dev.Db, "Person");
+				DataTable shaped = typed.FillSchema(new DataTable());
+				typed.Fill(shaped);
+				DataRow dee = shaped.NewRow();
+				dee["Name"] = "Dee";
+				shaped.Rows.Add(dee);
+				typed.Update(dee, DataRowAction.Add);
+				Assert.Equal(25, dee["Id"]);
+
+				// With Ignore, the rowset's columns that the table lacks are left out.
+				DataTable names = new DataTable();
+				names.Columns.Add("Name", typeof(string));
+				SqlCeTableAdapter some = new SqlCeTableAdapter(dev.Db, "Person");
+				some.MissingSchemaAction = MissingSchemaAction.Ignore;
+				Assert.Equal(2, some.Fill(names));
+				Assert.Equal("Dee", names.Rows[1]["Name"]);
 			}
 		}
 
@@ -111,6 +136,9 @@ namespace DesktopSqlCe.Tests
 				Assert.Equal(true, st.Rows[1]["IsKey"]);
 				Assert.Equal(true, st.Rows[1]["IsAutoIncrement"]);
 				Assert.Equal("Person", st.Rows[2]["BaseTableName"]);
+				DataTable computed = new SqlCeCommand("SELECT Name, Id + 1 AS Next FROM Person", conn).ExecuteReader().GetSchemaTable();
+				Assert.Equal("Next", computed.Rows[1]["ColumnName"]);
+				Assert.Equal(DBNull.Value, computed.Rows[1]["BaseTableName"]);
 
 				SqlCeRowset rs = new SqlCeCmd(dev.Db, "SELECT * FROM Person").ExecuteQuery();
 				Assert.Equal(5, rs.GetSchemaTable().Rows.Count);
@@ -118,6 +146,8 @@ namespace DesktopSqlCe.Tests
 				Assert.True(cols.MoveLast());
 				Assert.Equal("Row", cols.GetString(4));
 				Assert.Equal((ushort)OleDbType.GUID, cols.GetUInt16(6));
+				cols.Dispose();
+				Assert.False(cols.IsOpen);
 
 				DataSet ds = new DataSet();
 				new SqlCeDataAdapter("SELECT Name, Age FROM Person ORDER BY Name", conn).Fill(ds);
