@@ -21,6 +21,8 @@ namespace Dallerex.SqlCeConsole
 				m_comboBox		   = new DataGridComboBox();
 				m_comboBox.DropDownStyle = ComboBoxStyle.DropDownList;
 				m_comboBox.Leave	  += new System.EventHandler(this.comboBox_Leave);
+				m_comboBox.SelectedIndexChanged += new System.EventHandler(this.comboBox_SelectedIndexChanged);
+				m_comboBox.SelectionChangeCommitted += new System.EventHandler(this.comboBox_SelectionChangeCommitted);
 		}
 
 		public DataGridComboBox ComboBox
@@ -103,7 +105,8 @@ namespace Dallerex.SqlCeConsole
 				Invalidate();
 				return true;
 			}
-			return false;
+			// Nothing is pending, as after Leave stored the value, so the commit succeeds.
+			return true;
 		}
 
 		/// <summary>

@@ -54,8 +54,9 @@ namespace Dallerex.SqlCeConsole
 			m_dateTime.Parent	  = base.TextBox.Parent;
 			m_dateTime.Location	  = orgin;
 			m_dateTime.Size		  = new Size(bounds.Size.Width, bounds.Size.Height);
-			// A null or DBNull cell clears the picker's check box and keeps its previous date; any
-			// other value must be a DateTime, or the cast throws.
+			// A null or DBNull cell clears the picker's check box and keeps its previous date, which
+			// is not written back unless a date is picked; any other value must be a DateTime, or
+			// the cast throws.
 			if (cellValue == null || cellValue is DBNull)
 			{
 				m_dateTime.Checked = false;
@@ -84,15 +85,17 @@ namespace Dallerex.SqlCeConsole
 			{
 				m_bIsEditing = false;
 				// Writes the picker's displayed text, not its Value, so the column must accept a
-				// date string in the picker's format.
-				SetColumnValueAtRow(dataSource, rowNum,m_dateTime.Text);
+				// date string in the picker's format. An unchecked picker, as for an empty cell,
+				// writes DBNull.
+				SetColumnValueAtRow(dataSource, rowNum,m_dateTime.Checked ? (object)m_dateTime.Text : DBNull.Value);
 				m_dateTime.Hide();
 				m_dateTime.Enabled   = false;
 				base.TextBox.Enabled = true;
 				Invalidate();
 				return true;
 			}
-			return false;
+			// Nothing is pending, as after Leave stored the value, so the commit succeeds.
+			return true;
 		}
 
 		protected override void ConcedeFocus()
@@ -119,7 +122,7 @@ namespace Dallerex.SqlCeConsole
 				{
 					// A rejected value is dropped, so leaving the picker never throws, and the
 					// picker is still hidden.
-					this.SetColumnValueAtRow(m_source, m_nRowNum,m_dateTime.Text);
+					this.SetColumnValueAtRow(m_source, m_nRowNum,m_dateTime.Checked ? (object)m_dateTime.Text : DBNull.Value);
 				}
 				catch (Exception)
 				{

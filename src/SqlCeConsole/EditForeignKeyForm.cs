@@ -157,6 +157,8 @@ namespace Dallerex.SqlCeConsole
                 if(index != -1)
                 {
                     cbxTgtTable.SelectedIndex = index;
+                    // Set in code, so SelectionChangeCommitted does not fill the target list.
+                    FillTargetCombo();
                 }
                 // Fill columns
                 m_tableCol.Rows.Clear();
@@ -201,8 +203,8 @@ namespace Dallerex.SqlCeConsole
                         fk.Append(", ");
                     }
                     fk.Append("\"");
-                    // A row with an empty source cell holds DBNull, and this cast throws.
-                    fk.Append(((string)row[0]).Replace("\"", "\"\""));
+                    // An empty cell holds DBNull and gives an empty name, which the device rejects.
+                    fk.Append(row[0].ToString().Replace("\"", "\"\""));
                     fk.Append("\"");
                 }
                 fk.Append(") REFERENCES \"");
@@ -216,7 +218,7 @@ namespace Dallerex.SqlCeConsole
                         fk.Append(", ");
                     }
                     fk.Append("\"");
-                    fk.Append(((string)row[1]).Replace("\"", "\"\""));
+                    fk.Append(row[1].ToString().Replace("\"", "\"\""));
                     fk.Append("\"");
                 }
                 // Unchecked boxes give NO ACTION, so both clauses are always present in the

@@ -99,6 +99,7 @@ namespace Dallerex.SqlCeConsole
         private System.Windows.Forms.MenuItem mnuGridTableViewContents;
         private System.Data.DataTable m_dataTable = null;
         private System.Data.DataTable m_dataQuery = null;
+        private TreeNode m_nodeLoad = null;
         private bool m_bUpdateRow = false;
 
         private Dallerex.DesktopSqlCe.License m_license = null;
@@ -224,6 +225,10 @@ namespace Dallerex.SqlCeConsole
 
             gridSQL.TableStyles.Clear();
             gridSQL.DataSource = null;
+
+            // Copy Grid has nothing left to copy.
+            m_dataTable = null;
+            m_dataQuery = null;
 
             m_mapAdapter.Clear();
 
@@ -1078,7 +1083,9 @@ namespace Dallerex.SqlCeConsole
                 gridTable.TableStyles.Add(ts);
                 
                 // m_dataTable is the table that EndLoadTableData binds and hooks events on, and
-                // that Copy Grid reads, so it must be assigned before the fill starts.
+                // that Copy Grid reads, so it must be assigned before the fill starts, as must the
+                // node that it marks as loaded.
+                m_nodeLoad = nodeSelected;
                 m_dataTable = new DataTable(table.Name);
                 ds.Tables.Add(m_dataTable);
 
@@ -1094,7 +1101,7 @@ namespace Dallerex.SqlCeConsole
             }
             else
             {
-                TreeNode nodeSelected = m_editor.SelectedNode;
+                TreeNode nodeSelected = m_nodeLoad;
                 
                 // Row events are hooked only after a successful fill, so rows added while filling
                 // are not written back to the database.
@@ -1421,7 +1428,7 @@ namespace Dallerex.SqlCeConsole
                 bTableSelected = nodeSelected.Tag is TableEditor;
 
             mnuToolCopyTable.Enabled = bTableSelected;
-            mnuToolCopyGrid.Enabled = m_dataTable != null;
+            mnuToolCopyGrid.Enabled = (tabGrids.SelectedIndex == 0 ? m_dataTable : m_dataQuery) != null;
         }
 
 
@@ -1715,7 +1722,8 @@ namespace Dallerex.SqlCeConsole
             using (Graphics treeGraphics = Graphics.FromImage(bmpDrag))
             {
                 treeGraphics.DrawImage(imlDB.Images[m_nodeDrag.SelectedImageIndex], 0, 0);
-                treeGraphics.DrawString(m_nodeDrag.Text, treeDB.Font, new SolidBrush(treeDB.ForeColor), treeDB.Indent, 1);
+                using (SolidBrush brush = new SolidBrush(treeDB.ForeColor))
+                    treeGraphics.DrawString(m_nodeDrag.Text, treeDB.Font, brush, treeDB.Indent, 1);
             }
             imlTreeDrag.Images.Add(bmpDrag);
 
@@ -1732,6 +1740,10 @@ namespace Dallerex.SqlCeConsole
                 // EndDrag runs after DoDragDrop returns, whether the drop succeeded or not.
                 TreeViewDragDrop.DragHelper.ImageList_EndDrag();
             }
+            // The drag is over: a later drop from elsewhere carries no node, and the image is
+            // released.
+            m_nodeDrag = null;
+            bmpDrag.Dispose();
         }
 
         private void treeDB_GiveFeedback(object sender, System.Windows.Forms.GiveFeedbackEventArgs e)
@@ -1870,7 +1882,8 @@ namespace Dallerex.SqlCeConsole
 
                     propGrid.SelectedObject = tableEditor;
                     // The adapter is keyed by the old name, so it is dropped, and the table's data
-                    // must be reloaded before edits write back.
+                    // must be reloaded before edits write back; until then they are reported as
+                    // not written.
                     m_mapAdapter.Remove(szOldName);
                 }
             }
@@ -1942,11 +1955,15 @@ namespace Dallerex.SqlCeConsole
                 DataTable dt = sender as DataTable;
                 // The adapter is looked up by the DataTable name. It is registered in
                 // LoadTableSchema and removed on rename, so after a rename the lookup returns null
-                // until the schema is loaded again.
+                // until the data is loaded again, and the change is not written back.
                 Dallerex.DesktopSqlCe.SqlCeTableAdapter da = (Dallerex.DesktopSqlCe.SqlCeTableAdapter)m_mapAdapter[dt.TableName];
+                if (da == null)
+                {
+                    m_msgList.AddMessage(MessageStatus.Warning, dt.TableName, "Not written back: load the data again");
+                    return;
+                }
 
-                // The flag is cleared after the catch, not in a finally, so an exception that is
-                // not a SqlCeException leaves it set and blocks every later row write-back.
+                // The flag is cleared in a finally, so no exception leaves it set.
                 m_bUpdateRow = true;
 
                 try
@@ -1957,8 +1974,10 @@ namespace Dallerex.SqlCeConsole
                 {
                     m_msgList.Add(exc);
                 }               
-
-                m_bUpdateRow = false;
+                finally
+                {
+                    m_bUpdateRow = false;
+                }
             }
         }
 
@@ -1973,6 +1992,11 @@ namespace Dallerex.SqlCeConsole
             {
                 DataTable dt = sender as DataTable;
                 Dallerex.DesktopSqlCe.SqlCeTableAdapter da = (Dallerex.DesktopSqlCe.SqlCeTableAdapter)m_mapAdapter[dt.TableName];
+                if (da == null)
+                {
+                    m_msgList.AddMessage(MessageStatus.Warning, dt.TableName, "Not written back: load the data again");
+                    return;
+                }
 
                 m_bUpdateRow = true;
 
@@ -1984,8 +2008,10 @@ namespace Dallerex.SqlCeConsole
                 {
                     m_msgList.Add(exc);
                 }
-
-                m_bUpdateRow = false;
+                finally
+                {
+                    m_bUpdateRow = false;
+                }
             }
         }
 

@@ -91,9 +91,10 @@ namespace Dallerex.SqlCeConsole
 			}
 			catch (Exception exc)
 			{
-				// A failure of the create or the start of the copy is only logged; TerminateCopy
-				// is not called, so the wait cursor stays.
+				// A failure of the create or the start of the copy is logged and the wait cursor
+				// reset. TerminateCopy is not called: nothing was copied to swap in.
 				m_form.MessageList.Add(exc);
+				m_form.Cursor = Cursors.Default;
 			}
 		}
 		

@@ -139,6 +139,12 @@ namespace SqlCeConsole.Tests
 				string text = csv as string ?? new System.IO.StreamReader((System.IO.Stream)csv).ReadToEnd();
 				Assert.Contains("\"x\"", text);
 				Assert.DoesNotContain("\"y\"", text);
+
+				// Once disconnected, there is no grid left to copy.
+				ui.Menu("mnuFileConnect_Click");
+				Clipboard.SetText("none");
+				ui.Menu("mnuToolCopyGrid_Click");
+				Assert.Equal("none", Clipboard.GetText());
 			}
 		}
 
@@ -147,7 +153,10 @@ namespace SqlCeConsole.Tests
 		{
 			using (Console ui = new Console())
 			{
-				ui.Open("Shop.sdf", "CREATE TABLE T (A int)");
+				ui.Open("Shop.sdf", "CREATE TABLE T (A int)", "INSERT INTO T VALUES (1)");
+				ui.Select(ui.Node("T"));
+				ui.Menu("mnuTreeLoadData_Click");
+				Console.Pump(() => ui.Field<DataGrid>("gridTable").DataSource != null);
 				// The label typed over the node, as the tree's edit box takes it.
 				TreeNode node = ui.Node("T");
 				node.BeginEdit();
@@ -155,7 +164,17 @@ namespace SqlCeConsole.Tests
 				Console.Get<TextBox>(ui.Tree, "edit_text_box").Text = "Renamed";
 				node.EndEdit(false);
 				Console.Pump(() => node.Text == "Renamed");
-				Assert.Equal(0L, Convert.ToInt64(ui.Scalar("SELECT count(*) FROM Renamed")));
+				Assert.Equal(1L, Convert.ToInt64(ui.Scalar("SELECT count(*) FROM Renamed")));
+
+				// The grid loaded before the rename is not written back, and says so; once loaded
+				// again, edits are.
+				ui.Field<DataTable>("m_dataTable").Rows[0]["A"] = 2;
+				Assert.Equal("Warning", ui.Messages.Items[ui.Messages.Items.Count - 1].Text);
+				ui.Select(node);
+				ui.Menu("mnuTreeLoadData_Click");
+				Console.Pump(() => ui.Field<DataTable>("m_dataTable").TableName == "Renamed" && ui.Field<DataGrid>("gridTable").DataSource == ui.Field<DataTable>("m_dataTable"));
+				ui.Field<DataTable>("m_dataTable").Rows[0]["A"] = 3;
+				Assert.Equal(3L, Convert.ToInt64(ui.Scalar("SELECT A FROM Renamed")));
 				ui.Tree.Nodes[0].BeginEdit();
 				Assert.False(ui.Tree.Nodes[0].IsEditing);
 			}

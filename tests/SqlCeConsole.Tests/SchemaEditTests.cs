@@ -76,6 +76,12 @@ namespace SqlCeConsole.Tests
 				Console.Pump(() => ui.Tree.Nodes[0].Nodes.Count == 3);
 				Assert.Equal(3L, Count(ui, "SELECT count(*) FROM \"Copy of Item\""));
 
+				// A copy to a name that is taken fails, and the cursor comes back.
+				ui.Select(ui.Node("Item"));
+				Console.When("EditTableForm", Console.Ok);
+				ui.Menu("mnuTreeCopy_Click");
+				Assert.Equal(Cursors.Default, ui.Form.Cursor);
+
 				// Drop a column, then a table.
 				TreeNode table = ui.Node("Item");
 				table.Expand();
@@ -109,8 +115,13 @@ namespace SqlCeConsole.Tests
 					typeof(DataGridComboBoxColumn).GetMethod("Edit", BindingFlags.Instance | BindingFlags.NonPublic, null,
 						new[] { typeof(CurrencyManager), typeof(int), typeof(System.Drawing.Rectangle), typeof(bool), typeof(string), typeof(bool) }, null)
 						.Invoke(column, new object[] { rows, 0, grid.GetCellBounds(0, 0), false, null, true });
+					object picked = null;
+					column.ComboBoxValueChanged = (row, value) => picked = value;
 					column.ComboBox.SelectedItem = "Id";
+					Assert.Equal("Id", picked);
 					grid.EndEdit(column, 0, false);
+					// With nothing left pending, a further commit succeeds.
+					Assert.True((bool)typeof(DataGridComboBoxColumn).GetMethod("Commit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(column, new object[] { rows, 0 }));
 					Console.Ok(f);
 				});
 				ui.Menu("mnuTreeCreateIndex_Click");
@@ -144,6 +155,10 @@ namespace SqlCeConsole.Tests
 					ComboBox target = Console.Get<ComboBox>(f, "cbxTgtTable");
 					target.SelectedIndex = target.FindStringExact("Dept");
 					Console.Get<DataTable>(f, "m_tableCol").Rows.Add("DeptId", "Id");
+					// A row with its target left empty still gives a statement.
+					DataRow half = Console.Get<DataTable>(f, "m_tableCol").Rows.Add("No");
+					Assert.Contains("\"DeptId\", \"No\") REFERENCES \"Dept\" (\"Id\", \"\")", ((EditForeignKeyForm)f).CreateCommand);
+					half.Delete();
 					Console.Ok(f);
 				});
 				ui.Menu("mnuTreeCreateFK_Click");
