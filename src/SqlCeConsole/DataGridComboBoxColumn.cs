@@ -112,11 +112,13 @@ namespace Dallerex.SqlCeConsole
 		/// <summary>
 		/// On Windows the grid adds its new row when ColumnStartedEditing is called; Mono's grid
 		/// does not, so a value written to the new row adds that row to the list and ends its edit.
+		/// A new row that the grid itself added is ended too, or it is lost when the dialog closes.
 		/// </summary>
 		protected override void SetColumnValueAtRow(CurrencyManager source, int rowNum, object value)
 		{
-			bool bNewRow = rowNum == source.Count;
-			if (bNewRow) source.AddNew();
+			System.Data.DataRowView view = rowNum < source.Count ? source.List[rowNum] as System.Data.DataRowView : null;
+			bool bNewRow = rowNum == source.Count || (view != null && view.IsNew);
+			if (rowNum == source.Count) source.AddNew();
 			base.SetColumnValueAtRow(source, rowNum, value);
 			if (bNewRow) source.EndCurrentEdit();
 		}

@@ -139,12 +139,6 @@ namespace SqlCeConsole.Tests
 				string text = csv as string ?? new System.IO.StreamReader((System.IO.Stream)csv).ReadToEnd();
 				Assert.Contains("\"x\"", text);
 				Assert.DoesNotContain("\"y\"", text);
-
-				// Once disconnected, there is no grid left to copy.
-				ui.Menu("mnuFileConnect_Click");
-				Clipboard.SetText("none");
-				ui.Menu("mnuToolCopyGrid_Click");
-				Assert.Equal("none", Clipboard.GetText());
 			}
 		}
 

@@ -30,6 +30,22 @@ namespace SqlCeConsole.Tests
 			return Convert.ToInt64(ui.Scalar(sql));
 		}
 
+		// A click on the Column cell of the dialog's grid has the grid edit it; the pick is made in
+		// its list, and the grid ends the edit as a Tab does.
+		static DataGridComboBoxColumn Pick(Form f, string item, Action<DataGridComboBoxColumn> picking)
+		{
+			DataGrid grid = Console.Get<DataGrid>(f, "gridCol");
+			DataGridComboBoxColumn column = (DataGridComboBoxColumn)grid.TableStyles[0].GridColumnStyles[0];
+			CurrencyManager rows = (CurrencyManager)grid.BindingContext[grid.DataSource, grid.DataMember];
+			typeof(DataGridComboBoxColumn).GetMethod("Edit", BindingFlags.Instance | BindingFlags.NonPublic, null,
+				new[] { typeof(CurrencyManager), typeof(int), typeof(System.Drawing.Rectangle), typeof(bool), typeof(string), typeof(bool) }, null)
+				.Invoke(column, new object[] { rows, 0, grid.GetCellBounds(0, 0), false, null, true });
+			picking(column);
+			column.ComboBox.SelectedItem = item;
+			grid.EndEdit(column, 0, false);
+			return column;
+		}
+
 		[Fact]
 		public void CreateAlterCopyAndDropTables()
 		{
@@ -108,20 +124,13 @@ namespace SqlCeConsole.Tests
 				{
 					Console.Get<TextBox>(f, "txtName").Text = "PK_Dept";
 					Console.Get<CheckBox>(f, "chkPrimary").Checked = true;
-					// The empty grid's new row, as a click and Tab have the grid edit and end its Column cell.
-					DataGrid grid = Console.Get<DataGrid>(f, "gridCol");
-					DataGridComboBoxColumn column = (DataGridComboBoxColumn)grid.TableStyles[0].GridColumnStyles[0];
-					CurrencyManager rows = (CurrencyManager)grid.BindingContext[grid.DataSource, grid.DataMember];
-					typeof(DataGridComboBoxColumn).GetMethod("Edit", BindingFlags.Instance | BindingFlags.NonPublic, null,
-						new[] { typeof(CurrencyManager), typeof(int), typeof(System.Drawing.Rectangle), typeof(bool), typeof(string), typeof(bool) }, null)
-						.Invoke(column, new object[] { rows, 0, grid.GetCellBounds(0, 0), false, null, true });
+					// The empty grid's new row; the pick raises the column's callback.
 					object picked = null;
-					column.ComboBoxValueChanged = (row, value) => picked = value;
-					column.ComboBox.SelectedItem = "Id";
+					DataGridComboBoxColumn column = Pick(f, "Id", c => c.ComboBoxValueChanged = (row, value) => picked = value);
 					Assert.Equal("Id", picked);
-					grid.EndEdit(column, 0, false);
 					// With nothing left pending, a further commit succeeds.
-					Assert.True((bool)typeof(DataGridComboBoxColumn).GetMethod("Commit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(column, new object[] { rows, 0 }));
+					DataGrid grid = Console.Get<DataGrid>(f, "gridCol");
+					Assert.True((bool)typeof(DataGridComboBoxColumn).GetMethod("Commit", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(column, new object[] { grid.BindingContext[grid.DataSource, grid.DataMember], 0 }));
 					Console.Ok(f);
 				});
 				ui.Menu("mnuTreeCreateIndex_Click");
@@ -130,7 +139,9 @@ namespace SqlCeConsole.Tests
 				{
 					Console.Get<TextBox>(f, "txtName").Text = "IX_Name";
 					Console.Get<CheckBox>(f, "chkUnique").Checked = true;
-					Console.Get<DataTable>(f, "tableCol").Rows.Add("Name", "DESC");
+					// The new row that the grid adds itself when it is clicked keeps the pick.
+					Pick(f, "Name", c => { DataGrid g = Console.Get<DataGrid>(f, "gridCol"); g.BindingContext[g.DataSource, g.DataMember].AddNew(); });
+					Console.Get<DataTable>(f, "tableCol").Rows[0][1] = "DESC";
 					Console.Ok(f);
 				});
 				ui.Menu("mnuTreeCreateIndex_Click");
