@@ -1099,7 +1099,9 @@ namespace Dallerex.SqlCeConsole
             {
                 m_msgList.Add(threadAdapter.Exception);
             }
-            else
+            // A fill whose table was cleared by a disconnect or another open meanwhile is not
+            // bound.
+            else if (threadAdapter.DataTable == m_dataTable)
             {
                 TreeNode nodeSelected = m_nodeLoad;
                 
