@@ -17,6 +17,7 @@ namespace Dallerex.SqlCeConsole
 		public DataGridDateTimeColumn()
 		{
 			m_dateTime.Leave			 += new System.EventHandler(this.m_dateTime_Leave);
+			m_dateTime.ValueChanged		 += new System.EventHandler(this.m_dateTime_ValueChanged);
 		}
 
 		public DateTimePicker DateTimePicker
@@ -110,6 +111,14 @@ namespace Dallerex.SqlCeConsole
 		protected override void Abort(int rowNum)
 		{
 			ConcedeFocus();
+		}
+
+		/// <summary>
+		/// A date picked for an empty cell checks the picker, so that date is written back.
+		/// </summary>
+		private void m_dateTime_ValueChanged(object sender, System.EventArgs e)
+		{
+			m_dateTime.Checked = true;
 		}
 
 		private void m_dateTime_Leave(object sender, System.EventArgs e)
