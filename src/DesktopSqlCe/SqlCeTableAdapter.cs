@@ -56,6 +56,9 @@ namespace Dallerex.DesktopSqlCe
                 dataTable.Rows.Clear();
                 dataTable.MinimumCapacity = rowset.RowCount;
 
+                // The table's position of each rowset column, -1 where the table lacks it
+                // (MissingSchemaAction.Ignore); values go to the table's columns by name.
+                int[] target = new int[nColumns];
                 for(i=0; i<nColumns; i++)
                 {
                     string strColumnName;
@@ -78,6 +81,7 @@ namespace Dallerex.DesktopSqlCe
                                 break;
                         }
                     }
+                    target[i] = dataTable.Columns.IndexOf(strColumnName);
                 }
                 dataTable.BeginLoadData();
                 // Rows are fetched in one call before iterating.
@@ -88,11 +92,8 @@ namespace Dallerex.DesktopSqlCe
                 {
                     nRows++;
                     RowsetToDataRow(rowset, values);
-                    // Values go to the table's columns by name, so a rowset column that the table
-                    // lacks (MissingSchemaAction.Ignore) is left out.
                     for(i=0; i<nColumns; i++){
-                        int iCol = dataTable.Columns.IndexOf(i==0 ? "*" : rowset.Columns[i].Name);
-                        if(iCol>=0) row[iCol] = values[i];
+                        if(target[i]>=0) row[target[i]] = values[i];
                     }
                     // LoadDataRow with true leaves loaded rows unchanged, so they are not reported as
                     // pending changes.

@@ -1945,6 +1945,19 @@ namespace Dallerex.SqlCeConsole
         }
         #endregion
 
+        /// <summary>
+        /// The adapter is looked up by the DataTable name. It is registered in LoadTableSchema and
+        /// removed on rename, so after a rename there is none until the data is loaded again, and
+        /// the change is reported as not written back.
+        /// </summary>
+        private Dallerex.DesktopSqlCe.SqlCeTableAdapter AdapterOf(DataTable dt)
+        {
+            Dallerex.DesktopSqlCe.SqlCeTableAdapter da = (Dallerex.DesktopSqlCe.SqlCeTableAdapter)m_mapAdapter[dt.TableName];
+            if (da == null)
+                m_msgList.AddMessage(MessageStatus.Warning, dt.TableName, "Not written back: load the data again");
+            return da;
+        }
+
         private void dataTable_RowChanged(object sender, DataRowChangeEventArgs e)
         {
             // Writing a row back through the adapter can raise RowChanged on the same table again.
@@ -1955,15 +1968,9 @@ namespace Dallerex.SqlCeConsole
             if (sender is DataTable)
             {
                 DataTable dt = sender as DataTable;
-                // The adapter is looked up by the DataTable name. It is registered in
-                // LoadTableSchema and removed on rename, so after a rename the lookup returns null
-                // until the data is loaded again, and the change is not written back.
-                Dallerex.DesktopSqlCe.SqlCeTableAdapter da = (Dallerex.DesktopSqlCe.SqlCeTableAdapter)m_mapAdapter[dt.TableName];
+                Dallerex.DesktopSqlCe.SqlCeTableAdapter da = AdapterOf(dt);
                 if (da == null)
-                {
-                    m_msgList.AddMessage(MessageStatus.Warning, dt.TableName, "Not written back: load the data again");
                     return;
-                }
 
                 // The flag is cleared in a finally, so no exception leaves it set.
                 m_bUpdateRow = true;
@@ -1993,12 +2000,9 @@ namespace Dallerex.SqlCeConsole
             if (sender is DataTable)
             {
                 DataTable dt = sender as DataTable;
-                Dallerex.DesktopSqlCe.SqlCeTableAdapter da = (Dallerex.DesktopSqlCe.SqlCeTableAdapter)m_mapAdapter[dt.TableName];
+                Dallerex.DesktopSqlCe.SqlCeTableAdapter da = AdapterOf(dt);
                 if (da == null)
-                {
-                    m_msgList.AddMessage(MessageStatus.Warning, dt.TableName, "Not written back: load the data again");
                     return;
-                }
 
                 m_bUpdateRow = true;
 
