@@ -102,8 +102,8 @@ namespace Dallerex.DesktopSqlCe
 					// IsFixedLength and IsLong are read from Flags, so Flags must be set before
 					// the type is built.
 					col.Type = new SqlCeColumnType((OleDbType)arr[i].wBlobType, col.IsFixedLength, col.IsLong);
-					col.Precision = (short)arr[i].bPrecision;
-					col.Scale = (short)arr[i].bScale;
+					col.Precision = arr[i].bPrecision;
+					col.Scale = arr[i].bScale;
 					col.Ordinal = (int)arr[i].iOrdinal;
 					// The split uses the position in the returned array, not the ordinal.
 					if (i < m_rowsetInfo.nColumns)
@@ -482,7 +482,7 @@ namespace Dallerex.DesktopSqlCe
 			//
 			// Convert to a byte[] array
 			//
-			OleDbType wType = (OleDbType)m_arrCol[iColumn].Type.OleDbType;
+			OleDbType wType = m_arrCol[iColumn].Type.OleDbType;
 			// The bytes are built for the declared type of the column, not the runtime type of
 			// objVal.
 			arr = SqlCeConvert.GetBytes(objVal, wType);
@@ -570,8 +570,8 @@ namespace Dallerex.DesktopSqlCe
 			else
 			{
 				// Device column numbers run one ahead of m_arrCol when there is no bookmark column.
-				SqlCeColumn col = (SqlCeColumn)m_arrCol[HasBookmark ? iColumn : iColumn - 1];
-				OleDbType wType = (OleDbType)col.Type.OleDbType;
+				SqlCeColumn col = m_arrCol[HasBookmark ? iColumn : iColumn - 1];
+				OleDbType wType = col.Type.OleDbType;
 				int iLen = SqlCeApi.GetColumnLenI(m_pRowset, iColumn);
 				byte[] buf = GetBytes(iColumn);
 
@@ -585,30 +585,30 @@ namespace Dallerex.DesktopSqlCe
 					case OleDbType.BOOL:
 						// The boolean is a 2-byte value. Any non-zero value, such as -1, reads as
 						// true.
-						retVal = (BitConverter.ToInt16(buf, (int)0) == 0) ? false : true;
+						retVal = (BitConverter.ToInt16(buf, 0) == 0) ? false : true;
 						break;
 					case OleDbType.UI1:
-						retVal = (byte)buf[0];
+						retVal = buf[0];
 						break;
 					case OleDbType.I2:
-						retVal = (short)BitConverter.ToInt16(buf, (int)0);
+						retVal = BitConverter.ToInt16(buf, 0);
 						break;
 					case OleDbType.I4:
-						retVal = (int)BitConverter.ToInt32(buf, (int)0);
+						retVal = BitConverter.ToInt32(buf, 0);
 						break;
 					case OleDbType.I8:
-						retVal = (long)BitConverter.ToInt64(buf, (int)0);
+						retVal = BitConverter.ToInt64(buf, 0);
 						break;
 					case OleDbType.R4:
-						retVal = (float)BitConverter.ToSingle(buf, (int)0);
+						retVal = BitConverter.ToSingle(buf, 0);
 						break;
 					case OleDbType.R8:
-						retVal =  (double)BitConverter.ToDouble(buf, (int)0);
+						retVal = BitConverter.ToDouble(buf, 0);
 						break;
 					case OleDbType.CY:
 						// Currency is a 64-bit integer scaled by 10,000. A raw value of 25000
 						// gives 2.5.
-						retVal = (double)BitConverter.ToInt64(buf, (int)0) / 10000;
+						retVal = (double)BitConverter.ToInt64(buf, 0) / 10000;
 						break;
 					case OleDbType.NUMERIC:
 						retVal = (new SqlDecimal(buf[0], buf[1], (buf[2] == 1),
@@ -623,12 +623,12 @@ namespace Dallerex.DesktopSqlCe
 					case OleDbType.DBTIMESTAMP:
 						// The fraction field after the seconds is not read, so sub-second
 						// precision is dropped.
-						retVal = new DateTime((int)BitConverter.ToInt16(buf, 0), // year
-							(int)BitConverter.ToInt16(buf, 2), // month
-							(int)BitConverter.ToInt16(buf, 4), // day
-							(int)BitConverter.ToInt16(buf, 6), // hour
-							(int)BitConverter.ToInt16(buf, 8), // minute
-							(int)BitConverter.ToInt16(buf, 10)); // second
+						retVal = new DateTime(BitConverter.ToInt16(buf, 0), // year
+							BitConverter.ToInt16(buf, 2), // month
+							BitConverter.ToInt16(buf, 4), // day
+							BitConverter.ToInt16(buf, 6), // hour
+							BitConverter.ToInt16(buf, 8), // minute
+							BitConverter.ToInt16(buf, 10)); // second
 						break;
 					case OleDbType.GUID:
 						retVal = new Guid(buf);
@@ -766,7 +766,7 @@ namespace Dallerex.DesktopSqlCe
 			// taken off here to find the same column in m_arrCol. The byte read above uses the
 			// number as given.
 			if (HasBookmark == false) iColumn--;
-			switch ((OleDbType)m_arrCol[iColumn].Type.OleDbType)
+			switch (m_arrCol[iColumn].Type.OleDbType)
 			{
 				case OleDbType.I4:
 					return BitConverter.ToInt32(arrBytes, 0);
@@ -806,13 +806,13 @@ namespace Dallerex.DesktopSqlCe
 		{
 			byte[] arrBytes = GetBytes(iColumn);
 			if (HasBookmark == false) iColumn--;
-			switch ((OleDbType)m_arrCol[iColumn].Type.OleDbType)
+			switch (m_arrCol[iColumn].Type.OleDbType)
 			{
 				case OleDbType.I8:
 					return (int)BitConverter.ToInt64(arrBytes, 0);
 
 				case OleDbType.UI4:
-					return (int)BitConverter.ToInt32(arrBytes, 0);
+					return BitConverter.ToInt32(arrBytes, 0);
 
 				case OleDbType.I4:
 					return BitConverter.ToInt32(arrBytes, 0);
@@ -841,22 +841,22 @@ namespace Dallerex.DesktopSqlCe
 		{
 			byte[] arrBytes = GetBytes(iColumn);
 			if (HasBookmark == false) iColumn--;
-			switch ((OleDbType)m_arrCol[iColumn].Type.OleDbType)
+			switch (m_arrCol[iColumn].Type.OleDbType)
 			{
 				case OleDbType.I8:
 					return (uint)BitConverter.ToInt64(arrBytes, 0);
 
 				case OleDbType.UI4:
-					return (uint)BitConverter.ToUInt32(arrBytes, 0);
+					return BitConverter.ToUInt32(arrBytes, 0);
 
 				case OleDbType.I4:
-					return (uint)BitConverter.ToUInt32(arrBytes, 0);
+					return BitConverter.ToUInt32(arrBytes, 0);
 
 				case OleDbType.I2:
 					return BitConverter.ToUInt16(arrBytes, 0);
 
 				case OleDbType.UI1:
-					return (uint)arrBytes[0];
+					return arrBytes[0];
 
 				default:
 					throw new InvalidCastException("Cannot convert data type to UInt32");
@@ -884,7 +884,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			byte[] arrBytes = GetBytes(iColumn);
 			if (HasBookmark == false) iColumn--;
-			switch ((OleDbType)m_arrCol[iColumn].Type.OleDbType)
+			switch (m_arrCol[iColumn].Type.OleDbType)
 			{
 				case OleDbType.I4:
 					return (short)BitConverter.ToInt32(arrBytes, 0);
@@ -912,7 +912,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			byte[] arrBytes = GetBytes(iColumn);
 			if (HasBookmark == false) iColumn--;
-			switch ((OleDbType)m_arrCol[iColumn].Type.OleDbType)
+			switch (m_arrCol[iColumn].Type.OleDbType)
 			{
 				case OleDbType.I8:
 					return (ushort)BitConverter.ToInt64(arrBytes, 0);
@@ -954,7 +954,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			byte[] arrBytes = GetBytes(iColumn);
 			if (HasBookmark == false) iColumn--;
-			switch ((OleDbType)m_arrCol[iColumn].Type.OleDbType)
+			switch (m_arrCol[iColumn].Type.OleDbType)
 			{
 				case OleDbType.DECIMAL:
 					// The value follows the OLE DB DECIMAL layout: byte 2 is the scale, byte 3 is
@@ -1050,7 +1050,7 @@ namespace Dallerex.DesktopSqlCe
 			byte[] arr = GetBytes(iColumn);
 			// The first two bytes are read as a 16-bit value, and zero means false. A 1-byte value
 			// throws.
-			return (BitConverter.ToInt16(arr,(int)0) == 0) ? false : true;
+			return (BitConverter.ToInt16(arr,0) == 0) ? false : true;
 		}
 
 		/// <summary>
@@ -1062,7 +1062,7 @@ namespace Dallerex.DesktopSqlCe
 		public bool GetBoolean(string strColName)
 		{
 			byte[] arr = GetBytes(strColName);
-			return (BitConverter.ToInt16(arr,(int)0) == 0) ? false : true;
+			return (BitConverter.ToInt16(arr,0) == 0) ? false : true;
 		}
 
 		
@@ -1075,7 +1075,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			byte [] arrBytes = GetBytes(iColumn);
 			if (HasBookmark == false) iColumn--;
-			switch ((OleDbType)m_arrCol[iColumn].Type.OleDbType)
+			switch (m_arrCol[iColumn].Type.OleDbType)
 			{
 				case OleDbType.CY:
 					// Currency is a 64-bit integer scaled by 10,000, so a raw value of 123450
@@ -1089,13 +1089,13 @@ namespace Dallerex.DesktopSqlCe
 					return BitConverter.ToSingle(arrBytes, 0);
 
 				case OleDbType.I2:
-					return (float)BitConverter.ToInt16(arrBytes, 0);
+					return BitConverter.ToInt16(arrBytes, 0);
 
 				case OleDbType.I4:
-					return (float)BitConverter.ToInt32(arrBytes, 0);
+					return BitConverter.ToInt32(arrBytes, 0);
 
 				case OleDbType.I8:
-					return (float)BitConverter.ToInt64(arrBytes, 0);
+					return BitConverter.ToInt64(arrBytes, 0);
 
 				default:
 					throw new InvalidCastException("Cannot convert data type to Single.");
@@ -1111,7 +1111,7 @@ namespace Dallerex.DesktopSqlCe
 		{
 			byte [] arrBytes = GetBytes(iColumn);
 			if (HasBookmark == false) iColumn--;
-			switch ((OleDbType)m_arrCol[iColumn].Type.OleDbType)
+			switch (m_arrCol[iColumn].Type.OleDbType)
 			{
 				case OleDbType.CY:
 					// Currency is a 64-bit integer scaled by 10,000. A raw value of -15000 gives
@@ -1125,13 +1125,13 @@ namespace Dallerex.DesktopSqlCe
 					return (double)BitConverter.ToSingle(arrBytes, 0);
 
 				case OleDbType.I2:
-					return (double)BitConverter.ToInt16(arrBytes, 0);
+					return BitConverter.ToInt16(arrBytes, 0);
 
 				case OleDbType.I4:
-					return (double)BitConverter.ToInt32(arrBytes, 0);
+					return BitConverter.ToInt32(arrBytes, 0);
 
 				case OleDbType.I8:
-					return (double)BitConverter.ToInt64(arrBytes, 0);
+					return BitConverter.ToInt64(arrBytes, 0);
 
 				case OleDbType.NUMERIC:
 					// This uses the same DB_NUMERIC layout as GetDecimal: precision, scale, sign
@@ -1158,31 +1158,31 @@ namespace Dallerex.DesktopSqlCe
 		{
 			byte [] arrBytes = GetBytes(iColumn);
 			if (HasBookmark == false) iColumn--;
-			switch ((OleDbType)m_arrCol[iColumn].Type.OleDbType)
+			switch (m_arrCol[iColumn].Type.OleDbType)
 			{
 				case OleDbType.DBDATE:
 					// The date is three 16-bit fields, year, month and day, and the time part is
 					// midnight.
-					return new DateTime((int)BitConverter.ToInt16(arrBytes, 0), // year
-						(int)BitConverter.ToInt16(arrBytes, 2), // month
-						(int)BitConverter.ToInt16(arrBytes, 4)); // day
+					return new DateTime(BitConverter.ToInt16(arrBytes, 0), // year
+						BitConverter.ToInt16(arrBytes, 2), // month
+						BitConverter.ToInt16(arrBytes, 4)); // day
 
 				case OleDbType.DBTIME:
 					// A time-only value gets 1 January of year 1 as its date part.
 					return new DateTime(1,1,1,
-						(int)BitConverter.ToInt16(arrBytes, 0), // hour
-						(int)BitConverter.ToInt16(arrBytes, 2), // minute
-						(int)BitConverter.ToInt16(arrBytes, 4)); // second
+						BitConverter.ToInt16(arrBytes, 0), // hour
+						BitConverter.ToInt16(arrBytes, 2), // minute
+						BitConverter.ToInt16(arrBytes, 4)); // second
 
 				case OleDbType.DBTIMESTAMP:
 					// Six 16-bit fields are read in the order year, month, day, hour, minute and
 					// second. Any fraction that follows is ignored.
-					return new DateTime((int)BitConverter.ToInt16(arrBytes, 0), // year
-						(int)BitConverter.ToInt16(arrBytes, 2), // month
-						(int)BitConverter.ToInt16(arrBytes, 4), // day
-						(int)BitConverter.ToInt16(arrBytes, 6), // hour
-						(int)BitConverter.ToInt16(arrBytes, 8), // minute
-						(int)BitConverter.ToInt16(arrBytes, 10)); // second
+					return new DateTime(BitConverter.ToInt16(arrBytes, 0), // year
+						BitConverter.ToInt16(arrBytes, 2), // month
+						BitConverter.ToInt16(arrBytes, 4), // day
+						BitConverter.ToInt16(arrBytes, 6), // hour
+						BitConverter.ToInt16(arrBytes, 8), // minute
+						BitConverter.ToInt16(arrBytes, 10)); // second
 
 				default:
 					throw new InvalidCastException("Cannot convert data type to DateTime.");
@@ -1198,28 +1198,28 @@ namespace Dallerex.DesktopSqlCe
 		{
 			byte [] arrBytes = GetBytes(iColumn);
 			if (HasBookmark == false) iColumn--;
-			switch ((OleDbType)m_arrCol[iColumn].Type.OleDbType)
+			switch (m_arrCol[iColumn].Type.OleDbType)
 			{
 				case OleDbType.DBDATE:
-					return new SqlDateTime((int)BitConverter.ToInt16(arrBytes, 0), // year
-						(int)BitConverter.ToInt16(arrBytes, 2), // month
-						(int)BitConverter.ToInt16(arrBytes, 4)); // day
+					return new SqlDateTime(BitConverter.ToInt16(arrBytes, 0), // year
+						BitConverter.ToInt16(arrBytes, 2), // month
+						BitConverter.ToInt16(arrBytes, 4)); // day
 
 				case OleDbType.DBTIME:
 					// SqlDateTime starts in 1753, so a time-only value gets 1 January 1900 as its
 					// date part.
 					return new SqlDateTime(1900,1,1,
-						(int)BitConverter.ToInt16(arrBytes, 0), // hour
-						(int)BitConverter.ToInt16(arrBytes, 2), // minute
-						(int)BitConverter.ToInt16(arrBytes, 4)); // second
+						BitConverter.ToInt16(arrBytes, 0), // hour
+						BitConverter.ToInt16(arrBytes, 2), // minute
+						BitConverter.ToInt16(arrBytes, 4)); // second
 
 				case OleDbType.DBTIMESTAMP:
-					return new SqlDateTime((int)BitConverter.ToInt16(arrBytes, 0), // year
-						(int)BitConverter.ToInt16(arrBytes, 2), // month
-						(int)BitConverter.ToInt16(arrBytes, 4), // day
-						(int)BitConverter.ToInt16(arrBytes, 6), // hour
-						(int)BitConverter.ToInt16(arrBytes, 8), // minute
-						(int)BitConverter.ToInt16(arrBytes, 10)); // second
+					return new SqlDateTime(BitConverter.ToInt16(arrBytes, 0), // year
+						BitConverter.ToInt16(arrBytes, 2), // month
+						BitConverter.ToInt16(arrBytes, 4), // day
+						BitConverter.ToInt16(arrBytes, 6), // hour
+						BitConverter.ToInt16(arrBytes, 8), // minute
+						BitConverter.ToInt16(arrBytes, 10)); // second
 
 				default:
 					throw new InvalidCastException("Cannot convert data type to SqlDateTime.");
@@ -1460,7 +1460,7 @@ namespace Dallerex.DesktopSqlCe
 
 			for (i = iStart; i < iCnt; i++)
 			{
-				switch ((OleDbType)m_arrCol[i].Type.OleDbType)
+				switch (m_arrCol[i].Type.OleDbType)
 				{
 					case OleDbType.WSTR:
 						dgts.GridColumnStyles.Add(TextColumn(i));
@@ -1524,7 +1524,7 @@ namespace Dallerex.DesktopSqlCe
 				strFld = col.Name;
 				// A type not listed here throws, so no table is returned for a rowset that
 				// contains such a column.
-				switch ((OleDbType)col.Type.OleDbType)
+				switch (col.Type.OleDbType)
 				{
 					case OleDbType.WSTR:
 						dt.Columns.Add(strFld, typeof(System.String));
@@ -1627,7 +1627,7 @@ namespace Dallerex.DesktopSqlCe
 						// A NULL column is left unset, so the DataRow keeps its default of DBNull.
 						if (!IsNull(j))
 						{
-							switch ((OleDbType)col.Type.OleDbType)
+							switch (col.Type.OleDbType)
 							{
 
 								case OleDbType.WSTR:

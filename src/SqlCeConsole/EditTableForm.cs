@@ -416,7 +416,7 @@ namespace Dallerex.SqlCeConsole
         {
             set 
             {
-                SqlCeTable tblSource = (SqlCeTable)value;
+                SqlCeTable tblSource = value;
                 this.txtName.Text = tblSource.Name;
                 this.txtName.Enabled = false;
                 this.Text = "Alter table " + tblSource.Name;
@@ -433,7 +433,7 @@ namespace Dallerex.SqlCeConsole
         {
             set 
             {
-                SqlCeTable tblSource = (SqlCeTable)value;
+                SqlCeTable tblSource = value;
                 this.txtName.Text = "Copy of " + tblSource.Name;
                 this.txtName.Enabled = true;
                 this.Text = "Copy table " + tblSource.Name;
