@@ -376,9 +376,9 @@ namespace Dallerex.DesktopSqlCe
 			COLUMNDATA data;
 			if (SqlCeApi.GetColumnDataI(m_pRowset, iColumn, out data) == true)
 			{
-				// Status 3 is what this class treats as NULL. The same value marks a NULL seek key
+				// The IsNull status is what this class treats as NULL. The same value marks a NULL seek key
 				// in Seek.
-				return (data.dbStatus == 3);
+				return (data.dbStatus == (uint)ColumnStatus.IsNull);
 			}
 			else
 				throw new System.ArgumentException("Invalid column index: " + iColumn.ToString(), "iColumn");
@@ -396,7 +396,7 @@ namespace Dallerex.DesktopSqlCe
 			COLUMNDATA data;
 			if (SqlCeApi.GetColumnDataN(m_pRowset, strColName, out data) == true)
 			{
-				return (data.dbStatus == 3);
+				return (data.dbStatus == (uint)ColumnStatus.IsNull);
 			}
 			else
 				throw new System.ArgumentException("Invalid column name: " + strColName, "strColName");
@@ -1324,7 +1324,7 @@ namespace Dallerex.DesktopSqlCe
 				// Both null and DBNull are sent as a NULL key, without a value.
 				if (index[i] == null || index[i] == System.DBNull.Value)
 				{
-					rv = SqlCeApi.SetSeekStatusI(m_pRowset, (uint)3);
+					rv = SqlCeApi.SetSeekStatusI(m_pRowset, (uint)ColumnStatus.IsNull);
 				}
 				else
 				{

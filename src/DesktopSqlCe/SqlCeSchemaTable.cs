@@ -69,13 +69,13 @@ namespace Dallerex.DesktopSqlCe
                     uint nFlags = columnsRowset.GetUInt32(11);
                     OleDbType eOleType = (OleDbType)columnsRowset.GetUInt16(6);
                     // Each flag is a single bit of the flags word read from position 11; a column
-                    // is read-only when bit 0x4 is clear.
-                    bool bLong = (nFlags&0x80u)!=0;
-                    bool bFixedLength = (nFlags&0x10u)!=0;
-                    bool bNullable = (nFlags&0x20u)!=0;
-                    bool bRowVersion = (nFlags&0x200u)!=0;
-                    bool bIsPrimary = (nFlags&0x8000u)!=0;
-                    bool bIsReadOnly = ((nFlags&0x4u)==0);
+                    // is read-only when the Write bit is clear.
+                    bool bLong = (nFlags&(uint)ColumnFlags.IsLong)!=0;
+                    bool bFixedLength = (nFlags&(uint)ColumnFlags.IsFixedLength)!=0;
+                    bool bNullable = (nFlags&(uint)ColumnFlags.IsNullable)!=0;
+                    bool bRowVersion = (nFlags&(uint)ColumnFlags.IsRowVersion)!=0;
+                    bool bIsPrimary = (nFlags&(uint)ColumnFlags.IsKey)!=0;
+                    bool bIsReadOnly = ((nFlags&(uint)ColumnFlags.Write)==0);
                     SqlCeColumnType type = new SqlCeColumnType(eOleType, bFixedLength, bLong);
                     row[0] = columnsRowset.GetString(4); // column_name
                     row[1] = i++;
