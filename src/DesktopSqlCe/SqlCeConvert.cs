@@ -72,8 +72,8 @@ namespace Dallerex.DesktopSqlCe
 			string strRes = Encoding.Unicode.GetString(data, iIndex, nCount);
 			
 			// Trim off any trailing nulls
-			char[] m_arrtrim = { '\0', };
-			return strRes.TrimEnd(m_arrtrim);
+			char[] arrTrim = { '\0', };
+			return strRes.TrimEnd(arrTrim);
 		}
 
 		/// <remarks>These are the major types, many minor types converted here:

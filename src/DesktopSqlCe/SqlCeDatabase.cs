@@ -168,8 +168,8 @@ namespace Dallerex.DesktopSqlCe
 					string t = System.Text.Encoding.Unicode.GetString(m.Data, 8 + (i * 264), 128);
 	
 					// Trim off any trailing nulls
-					char[] m_arrtrim = { '\0', };
-					string strTable = t.TrimEnd(m_arrtrim);
+					char[] arrTrim = { '\0', };
+					string strTable = t.TrimEnd(arrTrim);
 
 					// Add the table
 					SqlCeTable tbl = new SqlCeTable(this, strTable);

@@ -144,8 +144,6 @@ namespace Dallerex.SqlCeConsole
 		{
 			if (m_bIsEditing)
 			{
-				// Get the datagrid
-				DataGrid dataGrid = DataGridTableStyle.DataGrid;
 				try
 				{
 					// A value the row rejects is dropped here, so leaving the list never throws,

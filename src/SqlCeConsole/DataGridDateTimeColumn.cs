@@ -125,8 +125,6 @@ namespace Dallerex.SqlCeConsole
 		{
 			if (m_bIsEditing)
 			{
-				// Get the datagrid
-				DataGrid dataGrid = DataGridTableStyle.DataGrid;
 				try
 				{
 					// A rejected value is dropped, so leaving the picker never throws, and the

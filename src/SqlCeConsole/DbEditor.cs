@@ -99,7 +99,6 @@ namespace Dallerex.SqlCeConsole
 			// ignored.
 			if (!m_pipe.IsOpen)
 			{
-				Cursor cursorPrev = m_form.Cursor;
 				m_form.Cursor = Cursors.WaitCursor;
 				try
 				{
@@ -137,7 +136,6 @@ namespace Dallerex.SqlCeConsole
 			result = formFile.ShowDialog(m_form);
 			if (result == DialogResult.OK)
 			{
-				Cursor cursorPrev = m_form.Cursor;
 				m_form.Cursor = Cursors.WaitCursor;
 
 				m_db = new SqlCeDatabase(m_pipe);
@@ -148,7 +146,6 @@ namespace Dallerex.SqlCeConsole
 
 				if (m_db.Create(true))
 				{
-					cursorPrev = m_form.Cursor;
 					m_form.Cursor = Cursors.WaitCursor;
 					PopulateTree();
 					m_msgList.AddMessage(MessageStatus.Ok, "Database", "Database created");
