@@ -392,8 +392,8 @@ namespace Dallerex.DesktopSqlCe
 
 			// der Indexname ist auf 64 Zeichen vorgeschriebenenartig begrenzt
 			String strStringColumn = System.Text.Encoding.Unicode.GetString(data, iPos, 128);
-			// Only 128 bytes (64 characters) are decoded, but the name field takes 258 bytes (2 *
-			// 129), so the cursor jumps by the full field.
+			// Only 128 bytes (64 characters) are decoded. The index name and the column name fields
+			// take 258 bytes each (2 * 129), so the cursor jumps past both to the unique flag.
 			iPos += 2 * 258;
 			// Null padding is trimmed from both ends, so a name of 3 characters turns into a
 			// 3-character string, not 64.
