@@ -49,7 +49,6 @@ namespace Dallerex.SqlCeConsole
 					m_editForm.CopyTable = m_table;
 					break;
 				default:
-					;
 					break;
 			}
 			if (m_editForm.ShowDialog(m_form) == DialogResult.OK)
