@@ -376,7 +376,7 @@ namespace Dallerex.DesktopSqlCe
 			COLUMNDATA data;
 			if (SqlCeApi.GetColumnDataI(m_pRowset, iColumn, out data) == true)
 			{
-				// The IsNull status is what this class treats as NULL. The same value marks a NULL seek key
+				// IsNull is the status this class treats as NULL. The same value marks a NULL seek key
 				// in Seek.
 				return (data.dbStatus == (uint)ColumnStatus.IsNull);
 			}
